@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Thrift.Protocol;
+namespace IxbeVo.Api.Thrift.Updator
+{
+  [Serializable]
+  public class FileUpdateResult : TBase
+  {
+    private bool _HasNewVersion;
+    private string _Version;
+    private string _Description;
+    private bool _Force;
+    private List<FileUpdateResultItem> _Items;
+    private string _StartupExe;
+
+    public Isset __isset;
+    [Serializable]
+    public struct Isset {
+      public bool HasNewVersion;
+      public bool Version;
+      public bool Description;
+      public bool Force;
+      public bool Items;
+      public bool StartupExe;
+    }
+
+    public bool HasNewVersion {
+      get
+      {
+        return _HasNewVersion;
+      }
+      set
+      {
+        __isset.HasNewVersion = true;
+        this._HasNewVersion = value;
+      }
+    }
+
+    public string Version {
+      get
+      {
+        return _Version;
+      }
+      set
+      {
+        __isset.Version = true;
+        this._Version = value;
+      }
+    }
+
+    public string Description {
+      get
+      {
+        return _Description;
+      }
+      set
+      {
+        __isset.Description = true;
+        this._Description = value;
+      }
+    }
+
+    public bool Force {
+      get
+      {
+        return _Force;
+      }
+      set
+      {
+        __isset.Force = true;
+        this._Force = value;
+      }
+    }
+
+    public List<FileUpdateResultItem> Items {
+      get
+      {
+        return _Items;
+      }
+      set
+      {
+        __isset.Items = true;
+        this._Items = value;
+      }
+    }
+
+    public string StartupExe {
+      get
+      {
+        return _StartupExe;
+      }
+      set
+      {
+        __isset.StartupExe = true;
+        this._StartupExe = value;
+      }
+    }
+
+    public FileUpdateResult() {
+    }
+
+    public void Read (TProtocol iprot)
+    {
+      TField field;
+      iprot.ReadStructBegin();
+      while (true)
+      {
+        field = iprot.ReadFieldBegin();
+        if (field.Type == TType.Stop) { 
+          break;
+        }
+        switch (field.ID)
+        {
+          case 1:
+            if (field.Type == TType.Bool) {
+              HasNewVersion = iprot.ReadBool();
+            } else { 
+              TProtocolUtil.Skip(iprot, field.Type);
+            }
+            break;
+          case 2:
+            if (field.Type == TType.String) {
+              Version = iprot.ReadString();
+            } else { 
+              TProtocolUtil.Skip(iprot, field.Type);
+            }
+            break;
+          case 3:
+            if (field.Type == TType.String) {
+              Description = iprot.ReadString();
+            } else { 
+              TProtocolUtil.Skip(iprot, field.Type);
+            }
+            break;
+          case 4:
+            if (field.Type == TType.Bool) {
+              Force = iprot.ReadBool();
+            } else { 
+              TProtocolUtil.Skip(iprot, field.Type);
+            }
+            break;
+          case 5:
+            if (field.Type == TType.List) {
+              {
+                Items = new List<FileUpdateResultItem>();
+                TList _list1 = iprot.ReadListBegin();
+                for( int _i2 = 0; _i2 < _list1.Count; ++_i2)
+                {
+                  FileUpdateResultItem _elem3;
+                  _elem3 = new FileUpdateResultItem();
+                  _elem3.Read(iprot);
+                  Items.Add(_elem3);
+                }
+                iprot.ReadListEnd();
+              }
+            } else { 
+              TProtocolUtil.Skip(iprot, field.Type);
+            }
+            break;
+          case 6:
+            if (field.Type == TType.String) {
+              StartupExe = iprot.ReadString();
+            } else { 
+              TProtocolUtil.Skip(iprot, field.Type);
+            }
+            break;
+          default: 
+            TProtocolUtil.Skip(iprot, field.Type);
+            break;
+        }
+        iprot.ReadFieldEnd();
+      }
+      iprot.ReadStructEnd();
+    }
+
+    public void Write(TProtocol oprot) {
+      TStruct struc = new TStruct("FileUpdateResult");
+      oprot.WriteStructBegin(struc);
+      TField field = new TField();
+      if (__isset.HasNewVersion) {
+        field.Name = "HasNewVersion";
+        field.Type = TType.Bool;
+        field.ID = 1;
+        oprot.WriteFieldBegin(field);
+        oprot.WriteBool(HasNewVersion);
+        oprot.WriteFieldEnd();
+      }
+      if (Version != null && __isset.Version) {
+        field.Name = "Version";
+        field.Type = TType.String;
+        field.ID = 2;
+        oprot.WriteFieldBegin(field);
+        oprot.WriteString(Version);
+        oprot.WriteFieldEnd();
+      }
+      if (Description != null && __isset.Description) {
+        field.Name = "Description";
+        field.Type = TType.String;
+        field.ID = 3;
+        oprot.WriteFieldBegin(field);
+        oprot.WriteString(Description);
+        oprot.WriteFieldEnd();
+      }
+      if (__isset.Force) {
+        field.Name = "Force";
+        field.Type = TType.Bool;
+        field.ID = 4;
+        oprot.WriteFieldBegin(field);
+        oprot.WriteBool(Force);
+        oprot.WriteFieldEnd();
+      }
+      if (Items != null && __isset.Items) {
+        field.Name = "Items";
+        field.Type = TType.List;
+        field.ID = 5;
+        oprot.WriteFieldBegin(field);
+        {
+          oprot.WriteListBegin(new TList(TType.Struct, Items.Count));
+          foreach (FileUpdateResultItem _iter4 in Items)
+          {
+            _iter4.Write(oprot);
+          }
+          oprot.WriteListEnd();
+        }
+        oprot.WriteFieldEnd();
+      }
+      if (StartupExe != null && __isset.StartupExe) {
+        field.Name = "StartupExe";
+        field.Type = TType.String;
+        field.ID = 6;
+        oprot.WriteFieldBegin(field);
+        oprot.WriteString(StartupExe);
+        oprot.WriteFieldEnd();
+      }
+      oprot.WriteFieldStop();
+      oprot.WriteStructEnd();
+    }
+
+    public override string ToString() {
+      StringBuilder __sb = new StringBuilder("FileUpdateResult(");
+      __sb.Append("HasNewVersion: ");
+      __sb.Append(HasNewVersion);
+      __sb.Append(",Version: ");
+      __sb.Append(Version);
+      __sb.Append(",Description: ");
+      __sb.Append(Description);
+      __sb.Append(",Force: ");
+      __sb.Append(Force);
+      __sb.Append(",Items: ");
+      __sb.Append(Items);
+      __sb.Append(",StartupExe: ");
+      __sb.Append(StartupExe);
+      __sb.Append(")");
+      return __sb.ToString();
+    }
+
+  }
+
+}

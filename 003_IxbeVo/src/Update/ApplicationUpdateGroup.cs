@@ -1,0 +1,178 @@
+using IxbeVo.Api.Thrift.Updator;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace IxbeVo.Update
+{
+    public class ApplicationUpdateGroup : IUpdateGroup
+    {
+
+        private readonly FileUpdateResult _result;
+
+        private Boolean _isCancel;
+        private int _applicationProcessID;
+        private string _applicationPath;
+
+        public ApplicationUpdateGroup(FileUpdateResult result, int applicationProcessID, string applicationPath)
+        {
+            _result = result;
+            _applicationProcessID = applicationProcessID;
+            _applicationPath = applicationPath;
+            _isCancel = false;
+        }
+
+        #region IUpdateGroup Members
+
+        public bool HasNewVersion
+        {
+            get { return _result.HasNewVersion; }
+        }
+
+        public string NewVersion
+        {
+            get { return _result.Version; }
+        }
+
+        public string Description
+        {
+            get { return _result.Description; }
+        }
+
+        public bool IsForce
+        {
+            get { return _result.Force; }
+        }
+
+        public int Count
+        {
+            get { return Items.Count; }
+        }
+
+        public List<IUpdateItem> Items
+        {
+            get
+            {
+                List<IUpdateItem> items = new List<IUpdateItem>();
+                foreach (FileUpdateResultItem item in _result.Items)
+                {
+                    items.Add(new FileUpdateItem(item));
+                }
+                return items;
+            }
+        }
+
+        public void DownloadItems(Action<IUpdateItem, int, int> done, Action<Exception> error)
+        {
+            _isCancel = false;
+            Int32 index = 0;
+            foreach (IUpdateItem item in Items)
+            {
+                if (_isCancel)
+                {
+                    return;
+                }
+                try
+                {
+                    item.Download();
+                    index++;
+                    if (done != null)
+                    {
+                        done(item, index, Count);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    if (error != null)
+                    {
+                        error(ex);
+                    }
+                    return;
+                }
+            }
+
+        }
+
+        public void CancelDownloadItems(Action<IUpdateItem, int, int> done, Action<Exception> error)
+        {
+            _isCancel = true;
+            Int32 index = 0;
+            foreach (IUpdateItem item in Items)
+            {
+                try
+                {
+                    item.Cancel();
+                    index++;
+                    if (done != null)
+                    {
+                        done(item, index, Count);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    if (error != null)
+                    {
+                        error(ex);
+                    }
+                    return;
+                }
+            }
+        }
+
+        public void InstallItems(Action<IUpdateItem, int, int> done, Action<Exception> error)
+        {
+            if (Items.Any(item => IxbeVo.IO.FileEx.IsFileInUse(item.UpdateItemInfo.InstallPath)))
+            {
+                error(new Exception("文件被占用中"));
+                return;
+            }
+
+
+            Int32 index = 0;
+            Boolean hasError = false;
+            foreach (IUpdateItem item in Items)
+            {
+                try
+                {
+                    item.Install();
+                    index++;
+                    if (done != null)
+                    {
+                        done(item, index, Count);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    if (error != null)
+                    {
+                        error(ex);
+                    }
+                    hasError = true;
+                    break;
+                }
+            }
+            if (hasError)
+            {
+                foreach (IUpdateItem item in Items)
+                {
+                    try
+                    {
+                        item.Rollback();
+                    }
+                    catch (Exception)
+                    {
+
+                    }
+                }
+            }
+
+        }
+
+        public void CancelInstallItems(Action<IUpdateItem, int, int> done, Action<Exception> error)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+    }
+}
