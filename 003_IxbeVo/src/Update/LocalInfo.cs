@@ -2,6 +2,20 @@ using System;
 
 namespace IxbeVo.Update
 {
+    public sealed class LocalInfo
+    {
+        public ApplicationInfo ApplicationInfo { get; private set; }
+        public UpdatorInfo UpdatorInfo { get; private set; }
+        public ServerInfo ServerInfo { get; private set; }
+
+        public LocalInfo(ApplicationInfo applicationInfo, UpdatorInfo updatorInfo, ServerInfo serverInfo)
+        {
+            ApplicationInfo = applicationInfo;
+            UpdatorInfo = updatorInfo;
+            ServerInfo = serverInfo;
+        }
+    }
+
     public sealed class UpdatorInfo
     {
         public int PID { get; private set; }
