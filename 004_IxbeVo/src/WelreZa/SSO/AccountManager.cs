@@ -189,6 +189,8 @@ namespace WelreZa.SSO
 
                 if (r == null)
                 {
+                    // Answered: the timer must not report a timeout as well.
+                    success = true;
                     callback.Call(false, account);
 
                     if (fireEvent)
@@ -275,6 +277,8 @@ namespace WelreZa.SSO
 
                 if (r == null)
                 {
+                    // Answered: the timer must not report a timeout as well.
+                    success = true;
                     callback.Call(false, null);
 
                     if (fireEvent)

@@ -1,0 +1,12 @@
+using WelreZa.Versioning;
+
+
+namespace WelreZa.SSO
+{
+    public class AccountDataVersionConvertor : SerializeVersionConvertorBase
+    {
+        protected override void BuildFunctionList(SerializeFunctionList funcList)
+        {
+        }
+    }
+}
