@@ -213,7 +213,7 @@ namespace SafeUpdate
                 var updateForm = new UpdateForm();
                 updateForm.SetTitle("千寻漫画盒，正在更新");
 
-                updateForm.Shown += (s, e) =>
+                updateForm.Shown += (s, args) =>
                 {
                     ThreadPool.QueueUserWorkItem(o =>
                     {
