@@ -65,7 +65,7 @@ namespace LanlaVel
         {
             Updator.Instance.Stop(() =>
             {
-                Environment.Exit(0);
+                // The process is already exiting here: a second Environment.Exit never returns.
             });
         }
 

@@ -167,7 +167,9 @@ namespace LanlaVel
 						PID pid = UpdatorConfig.LocalInfo.ApplicationInfo.PID;
 						try
 						{
-							Process.GetProcessById(pid);
+							// Disposed at once: under Mono a Process left open keeps its handle, and
+							// GetProcessById then finds the id even after that process has exited.
+							Process.GetProcessById(pid).Dispose();
 						}
 						catch
 						{
