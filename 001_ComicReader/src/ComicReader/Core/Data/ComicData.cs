@@ -135,10 +135,8 @@ namespace ComicReader.Core.Data
                         if (newEpisode.Images.Count > 0)
                         {
                             newEpisode.CurrentImageIndex = 0;
-                            HostApplication.Invoke(() => callback(newEpisodeIndex));
-                            // The callback is queued to the UI before _currentEpisodeIndex
-                            // changes, so it may run while the old index is still visible.
                             _currentEpisodeIndex = newEpisodeIndex;
+                            HostApplication.Invoke(() => callback(newEpisodeIndex));
                         }
                         else
                         {
@@ -164,8 +162,8 @@ namespace ComicReader.Core.Data
                     if (newEpisode.Images.Count > 0)
                     {
                         newEpisode.CurrentImageIndex = 0;
-                        HostApplication.Invoke(() => callback(newEpisodeIndex));
                         _currentEpisodeIndex = newEpisodeIndex;
+                        HostApplication.Invoke(() => callback(newEpisodeIndex));
                     }
                     else
                     {
@@ -193,8 +191,8 @@ namespace ComicReader.Core.Data
                         // Moving backwards opens the previous episode at its last page, so reading
                         // continues backwards.
                         newEpisode.CurrentImageIndex = newEpisode.Images.Count - 1;
-                        HostApplication.Invoke(() => callback(newEpisodeIndex));
                         _currentEpisodeIndex = newEpisodeIndex;
+                        HostApplication.Invoke(() => callback(newEpisodeIndex));
                     }
                     else
                     {

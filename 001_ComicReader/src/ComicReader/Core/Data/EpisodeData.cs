@@ -194,9 +194,6 @@ namespace ComicReader.Core.Data
         public Tuple<string, int, int, int> GetImageInfo(int imageIndex)
         {
             var imageFiles = DirectoryEx.EnumerateImageFiles(Path);
-            // This adds 1 to the index before comparing it with file numbers that have already had
-            // 1 subtracted.
-            imageIndex += 1;
             var info = imageFiles.Select(imageFile => new {index = imageFile.Path.ExtractImageIndexFromPath() - 1, imageFile})
                             .Where(e => e.index == imageIndex)
                             .Select(e => new { e, info = e.imageFile.Path.GetDimensionsEx() })

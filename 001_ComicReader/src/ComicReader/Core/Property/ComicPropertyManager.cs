@@ -73,9 +73,8 @@ namespace ComicReader.Core.Property
                 if (filter(cp))
                 {
                     modifier(cp);
-                    // The cache is updated without changing cacheComicIndex, so saving a comic
-                    // other than the cached one leaves the cache paired with the wrong index.
                     propertyCache = cp;
+                    cacheComicIndex = comicIndex;
                     PropertyLoader.SaveComicProperty(cp);
                 }
             }
