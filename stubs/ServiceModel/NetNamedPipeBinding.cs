@@ -8,7 +8,16 @@
 // every process, so a service and its clients in different processes meet on the same port. The
 // host part of the address is ignored, as a pipe is always local. A client whose pipe nobody
 // listens on gets EndpointNotFoundException, as with WCF (here already from CreateChannel).
+// Mono's TCP listener (6.8) checks each accepted connection against its list of accepted channels,
+// reading TcpClient.Client.RemoteEndPoint of each; a channel that has just closed its TcpClient
+// (Client is then null) but is not yet removed from that list makes this throw, and the new
+// connection is dropped unanswered: its client waits for the preamble ack forever. With a new
+// connection per call (WCFClientBase) this hit about one call in a few hundred. The listener here
+// keeps that list empty, and a client's session opening waits at most the OpenTimeout.
 using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
@@ -65,8 +74,21 @@ namespace IxbeVo.Communication
 			{
 				context.ListenUriBaseAddress = ToTcpUri(new Uri(context.ListenUriBaseAddress, context.ListenUriRelativeAddress ?? ""));
 				context.ListenUriRelativeAddress = "";
-				return base.BuildChannelListener<TChannel>(context);
+				IChannelListener<TChannel> listener = base.BuildChannelListener<TChannel>(context);
+				FieldInfo accepted = listener.GetType().GetField("accepted_channels", BindingFlags.Instance | BindingFlags.NonPublic);
+				if (accepted != null && accepted.FieldType == typeof(SynchronizedCollection<TChannel>))
+				{
+					accepted.SetValue(listener, new NoChannels<TChannel>());
+				}
+				return listener;
 			}
+		}
+
+		/// <summary>Stands for Mono's list of accepted channels; keeps nothing.</summary>
+		private sealed class NoChannels<TChannel> : SynchronizedCollection<TChannel>
+		{
+			protected override void InsertItem(int index, TChannel item) { }
+			protected override void SetItem(int index, TChannel item) { }
 		}
 
 		/// <summary>Mono's TCP channel factory, given the pipe's TCP address as the via.</summary>
@@ -85,7 +107,14 @@ namespace IxbeVo.Communication
 				// WCF reports a pipe that nobody listens on.
 				try
 				{
-					return this.inner.CreateChannel(address, ToTcpUri(via ?? address.Uri));
+					TChannel channel = this.inner.CreateChannel(address, ToTcpUri(via ?? address.Uri));
+					// Mono reads the preamble ack without a timeout; Send/Receive set their own later.
+					FieldInfo client = channel.GetType().GetField("client", BindingFlags.Instance | BindingFlags.NonPublic);
+					if (client != null && client.GetValue(channel) is TcpClient tcp)
+					{
+						tcp.ReceiveTimeout = (int)Math.Min(int.MaxValue, this.DefaultOpenTimeout.TotalMilliseconds);
+					}
+					return channel;
 				}
 				catch (System.Net.Sockets.SocketException e)
 				{
