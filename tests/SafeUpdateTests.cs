@@ -91,11 +91,15 @@ namespace SafeUpdate.Tests
                 release.Write("application/version.txt", "1.1.0.0");
                 release.Write("application/files/readme.txt", "new readme");
                 release.Write("application/files/bin/tool.dll", "new tool");
+                for (var i = 0; i < 5; i++) // seven files, whose progress reaches the tray from several threads
+                {
+                    release.Write("application/files/more" + i + ".txt", "more " + i);
+                }
                 using (var server = new UpdateServer(release.Root))
                 {
                     server.Start();
                     folder.Start("1.0.0.0", "4.0", "start.exe");
-                    WaitFor(() => File.Exists(folder.PackFile) && File.ReadAllLines(folder.PackFile).Length == 3);
+                    WaitFor(() => File.Exists(folder.PackFile) && File.ReadAllLines(folder.PackFile).Length == 8);
                 }
 
                 var config = UpdatePackConfigUtils.Deserialize(folder.PackFile);

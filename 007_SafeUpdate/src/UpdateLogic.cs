@@ -99,10 +99,14 @@ namespace SafeUpdate
             trayIcon.ShowBalloonTip(10000);
 
             var firstIcon = true;
+            // Mono's NotifyIcon redraws on each Text or Icon change; the tray changes one thread at a time.
             var timer = new System.Threading.Timer(o =>
             {
-                trayIcon.Icon = firstIcon ? Resources.update_download_2 : Resources.update_download_1;
-                firstIcon = !firstIcon;
+                lock (_locker)
+                {
+                    trayIcon.Icon = firstIcon ? Resources.update_download_2 : Resources.update_download_1;
+                    firstIcon = !firstIcon;
+                }
             }, null, 0, 500);
             timer.Change(0, 500);
 
@@ -121,9 +125,12 @@ namespace SafeUpdate
                         catch
                         {
                         }
-                        trayIcon.BalloonTipText = "更新失败！";
-                        trayIcon.ShowBalloonTip(10000);
-                        timer.Change(-1, -1);
+                        lock (_locker)
+                        {
+                            trayIcon.BalloonTipText = "更新失败！";
+                            trayIcon.ShowBalloonTip(10000);
+                            timer.Change(-1, -1);
+                        }
                     };
 
                     try
@@ -174,7 +181,10 @@ namespace SafeUpdate
                                           }, (count, totalCount) =>
                                           {
                                               var finishRatio = (int) (count*100.0/totalCount);
-                                              trayIcon.Text = string.Format("千寻漫画盒正在下载更新(完成{0}%)", finishRatio);
+                                              lock (_locker)
+                                              {
+                                                  trayIcon.Text = string.Format("千寻漫画盒正在下载更新(完成{0}%)", finishRatio);
+                                              }
                                           }
                             );
 
@@ -184,12 +194,18 @@ namespace SafeUpdate
                         }
                         else
                         {
-                            trayIcon.Icon = Resources.update_download_3;
+                            lock (_locker)
+                            {
+                                trayIcon.Icon = Resources.update_download_3;
+                            }
                             UpdatePackConfigUtils.Serialize(_updatePackFileName, updatePackConfig);
 
-                            trayIcon.BalloonTipText = "千寻漫画盒已更新完成，下次启动生效！";
-                            trayIcon.ShowBalloonTip(10000);
-                            timer.Change(-1, -1);
+                            lock (_locker)
+                            {
+                                trayIcon.BalloonTipText = "千寻漫画盒已更新完成，下次启动生效！";
+                                trayIcon.ShowBalloonTip(10000);
+                                timer.Change(-1, -1);
+                            }
                         }
                     }
                     catch
@@ -199,9 +215,12 @@ namespace SafeUpdate
                 },
                 info =>
                 {
-                    trayIcon.BalloonTipText = "更新失败！";
-                    trayIcon.ShowBalloonTip(10000);
-                    timer.Change(-1, -1);
+                    lock (_locker)
+                    {
+                        trayIcon.BalloonTipText = "更新失败！";
+                        trayIcon.ShowBalloonTip(10000);
+                        timer.Change(-1, -1);
+                    }
                 });
         }
 
