@@ -115,6 +115,7 @@ namespace IxbeVo.Update.Tests
             Assert.Equal("1.1.0.0", group.NewVersion);
             Assert.Equal("新版本", group.Description);
             Assert.Equal("plugin 1.1", File.ReadAllText(Path.Combine(_folders.Temp, "Plugin.dll")));
+            Directory.Delete(Path.Combine(_folders.Root, "plugins"), true); // Install makes the missing folder
 
             group.InstallItems(null, e => _errors.Add(e.Message));
 

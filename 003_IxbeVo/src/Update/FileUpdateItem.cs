@@ -70,6 +70,7 @@ namespace IxbeVo.Update
                 }
                 File.Move(this._itemInfo.InstallPath, this._backupFileName);
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(this._itemInfo.InstallPath));
             File.Move(this._itemInfo.SavePath, this._itemInfo.InstallPath);
             if (File.Exists(this._backupFileName))
             {
