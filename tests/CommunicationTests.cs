@@ -222,11 +222,7 @@ namespace IxbeVo.Communication.Tests
 		public void BackgroundSubProcessRestartsUntilKilled()
 		{
 			var process = new SleepProcess(true);
-			// Start keeps its named mutex owned by the calling thread; under Mono a restart from the
-			// Exited thread can take it only once that thread has ended.
-			var starter = new Thread(() => process.Start("0.3"));
-			starter.Start();
-			starter.Join();
+			process.Start("0.3");
 			var first = process.Current;
 			Assert.True(WaitUntil(() => process.Current != null && process.Current != first));
 			var second = process.Current;

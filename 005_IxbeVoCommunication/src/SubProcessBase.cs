@@ -130,6 +130,7 @@ namespace IxbeVo.Communication
 					if (onExited != null) { onExited.Invoke(); }
 				    });
 				process.Start();
+				singleLock.ReleaseMutex();
 				this._process = process;
 				IsStarted = true;
 			}
