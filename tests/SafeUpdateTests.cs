@@ -91,7 +91,8 @@ namespace SafeUpdate.Tests
                 release.Write("application/version.txt", "1.1.0.0");
                 release.Write("application/files/readme.txt", "new readme");
                 release.Write("application/files/bin/tool.dll", "new tool");
-                for (var i = 0; i < 5; i++) // seven files, whose progress reaches the tray from several threads
+                release.Write("application/files/bin/readme.txt", "bin readme"); // the same name in another folder
+                for (var i = 0; i < 5; i++) // eight files, whose progress reaches the tray from several threads
                 {
                     release.Write("application/files/more" + i + ".txt", "more " + i);
                 }
@@ -99,7 +100,7 @@ namespace SafeUpdate.Tests
                 {
                     server.Start();
                     folder.Start("1.0.0.0", "4.0", "start.exe");
-                    WaitFor(() => File.Exists(folder.PackFile) && File.ReadAllLines(folder.PackFile).Length == 8);
+                    WaitFor(() => File.Exists(folder.PackFile) && File.ReadAllLines(folder.PackFile).Length == 9);
                 }
 
                 var config = UpdatePackConfigUtils.Deserialize(folder.PackFile);
@@ -107,9 +108,11 @@ namespace SafeUpdate.Tests
                 var files = config.UpdateFiles.ToDictionary(pair => Path.GetFullPath(pair.Key.Replace('\\', '/')),
                                                             pair => Path.GetFullPath(pair.Value.Replace('\\', '/')));
                 Assert.Equal(folder.PathOf("readme.txt"), files[folder.PathOf("temp/readme.txt")]);
-                Assert.Equal(folder.PathOf("bin/tool.dll"), files[folder.PathOf("temp/tool.dll")]);
+                Assert.Equal(folder.PathOf("bin/tool.dll"), files[folder.PathOf("temp/bin/tool.dll")]);
+                Assert.Equal(folder.PathOf("bin/readme.txt"), files[folder.PathOf("temp/bin/readme.txt")]);
                 Assert.Equal("new readme", File.ReadAllText(folder.PathOf("temp/readme.txt")));
-                Assert.Equal("new tool", File.ReadAllText(folder.PathOf("temp/tool.dll")));
+                Assert.Equal("new tool", File.ReadAllText(folder.PathOf("temp/bin/tool.dll")));
+                Assert.Equal("bin readme", File.ReadAllText(folder.PathOf("temp/bin/readme.txt")));
             }
         }
 

@@ -130,6 +130,7 @@ namespace SafeUpdate
                             trayIcon.BalloonTipText = "更新失败！";
                             trayIcon.ShowBalloonTip(10000);
                             timer.Change(-1, -1);
+                            timer.Dispose();
                         }
                     };
 
@@ -147,7 +148,8 @@ namespace SafeUpdate
                                               var fileName = Path.GetFileName(updateFile.FileName);
                                               if (fileName != null)
                                               {
-                                                  var tempFileName = Path.Combine(_tempDirectory, fileName);
+                                                  // The save path is kept under temp, so files of the same name don't share a temp file.
+                                                  var tempFileName = Path.Combine(_tempDirectory, updateFile.SavePath + updateFile.FileName);
                                                   var nextVersionFileName =
                                                       Path.Combine(_rootDirectory, updateFile.SavePath + updateFile.FileName);
                                                   if (!IsInRootDirectory(nextVersionFileName))
@@ -161,6 +163,7 @@ namespace SafeUpdate
                                                   {
                                                       try
                                                       {
+                                                          Directory.CreateDirectory(Path.GetDirectoryName(tempFileName));
                                                           client.DownloadFile(fileUrl, tempFileName);
                                                       }
                                                       catch (Exception)
@@ -205,6 +208,7 @@ namespace SafeUpdate
                                 trayIcon.BalloonTipText = "千寻漫画盒已更新完成，下次启动生效！";
                                 trayIcon.ShowBalloonTip(10000);
                                 timer.Change(-1, -1);
+                                timer.Dispose();
                             }
                         }
                     }
@@ -220,6 +224,7 @@ namespace SafeUpdate
                         trayIcon.BalloonTipText = "更新失败！";
                         trayIcon.ShowBalloonTip(10000);
                         timer.Change(-1, -1);
+                        timer.Dispose();
                     }
                 });
         }
@@ -451,6 +456,7 @@ namespace SafeUpdate
                     }
             };
             p.Start(); //启动程序 
+            p.BeginErrorReadLine(); // the error stream is drained in the background, so a full pipe can't block the command
 
             //向cmd窗口发送输入信息 
             p.StandardInput.AutoFlush = true;
