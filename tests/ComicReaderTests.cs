@@ -166,7 +166,10 @@ namespace ComicReader.Core.Tests
 		[Fact]
 		public void MovesBetweenEpisodes()
 		{
+			_fixture.Downloader.SendComicReadInfo(0, SectionId.Local, 1, 0);
 			_fixture.Open(0);
+			// Episode 2 is not loaded yet: its pages are not known.
+			Assert.Null(Comic.Episodes[new ImageKey(0, 2, 0)]);
 			Comic.ResetCurrentEpisode(1, 1);
 			Assert.Equal(1, Comic.CurrentImageIndex);
 			Assert.True(ReaderFixture.WaitFor(() => _fixture.Output.ToString().Contains("SendComicReadInfo 0 0: episode 1 page 1")));
@@ -175,6 +178,7 @@ namespace ComicReader.Core.Tests
 
 			// The callback sees the episode it is told of as the current one.
 			Assert.Equal("0 0 0", Move(Comic.Goto, 1));
+			Assert.False(Comic.Episodes[new EpisodeKey(0, 1)].IsLoaded); // the episode left is cleared
 			Assert.Equal("1 1 0", Move((episode, callback) => Comic.MoveNextEpisode(callback), 0));
 			Assert.Equal("0 0 1", Move((episode, callback) => Comic.MovePrivousEpisode(callback), 0));
 			Assert.Equal("-1 0 1", Move(Comic.Goto, 3));

@@ -135,7 +135,7 @@ namespace ComicReader.Core.Data
                         if (newEpisode.Images.Count > 0)
                         {
                             newEpisode.CurrentImageIndex = 0;
-                            _currentEpisodeIndex = newEpisodeIndex;
+                            CurrentEpisodeIndex = newEpisodeIndex;
                             HostApplication.Invoke(() => callback(newEpisodeIndex));
                         }
                         else
@@ -162,7 +162,7 @@ namespace ComicReader.Core.Data
                     if (newEpisode.Images.Count > 0)
                     {
                         newEpisode.CurrentImageIndex = 0;
-                        _currentEpisodeIndex = newEpisodeIndex;
+                        CurrentEpisodeIndex = newEpisodeIndex;
                         HostApplication.Invoke(() => callback(newEpisodeIndex));
                     }
                     else
@@ -191,7 +191,7 @@ namespace ComicReader.Core.Data
                         // Moving backwards opens the previous episode at its last page, so reading
                         // continues backwards.
                         newEpisode.CurrentImageIndex = newEpisode.Images.Count - 1;
-                        _currentEpisodeIndex = newEpisodeIndex;
+                        CurrentEpisodeIndex = newEpisodeIndex;
                         HostApplication.Invoke(() => callback(newEpisodeIndex));
                     }
                     else
@@ -209,17 +209,18 @@ namespace ComicReader.Core.Data
         {
             int index = _currentEpisodeIndex + 1;
             EpisodeData episode = Episodes[new EpisodeKey(_index, index)];
-            WcfCommunicationManager.DownloadClient.DownloadEpisodeAsync(_index, index);
-            // Marked as downloading only after the async request is issued.
+            // Marked as downloading before the request, so a quick refresh that ends the download
+            // is not overwritten.
             episode.IsDownloading = true;
+            WcfCommunicationManager.DownloadClient.DownloadEpisodeAsync(_index, index);
         }
 
         public void DownloadPrivousEpisode()
         {
             int index = _currentEpisodeIndex - 1;
             EpisodeData episode = Episodes[new EpisodeKey(_index, index)];
-            WcfCommunicationManager.DownloadClient.DownloadEpisodeAsync(_index, index);
             episode.IsDownloading = true;
+            WcfCommunicationManager.DownloadClient.DownloadEpisodeAsync(_index, index);
         }
 
         /// <summary>
@@ -316,15 +317,16 @@ namespace ComicReader.Core.Data
 
         /// <summary>
         /// Triggered by the downloader switching comics. It replaces index, section and episodes,
-        /// then raises Reset, and has no error handling.
+        /// then raises Reset, and has no error handling. The index changes with the episodes, when
+        /// the reply arrives, so refreshes before it are still matched against the old comic.
         /// </summary>
         private void Fill(int comicIndex, int sectionId_)
         {
-            _index = comicIndex;
             SectionID = sectionId_;
-            WcfCommunicationManager.DownloadClient.QueryComicReadInfoAsync(_index, SectionID,
+            WcfCommunicationManager.DownloadClient.QueryComicReadInfoAsync(comicIndex, SectionID,
                (ComicReadInfo comicReadInfo) =>
                {
+                   _index = comicIndex;
                    FillComicName(comicReadInfo.ComicName);
                    FillEpisodeData(comicReadInfo.EpisodeInfos);
                    FillReadInfo(comicReadInfo.CurrentEpisodeIndex, comicReadInfo.CurrentImageIndex);

@@ -187,8 +187,17 @@ namespace ComicReader.Core.Data
             }
         }
 
+        /// <summary>
+        /// Drops the loaded pages; the next Load reads them again.
+        /// </summary>
         public void Clear()
         {
+            lock (_locker)
+            {
+                if (Images != null)
+                    Images.Clear();
+                IsLoaded = false;
+            }
         }
 
         public Tuple<string, int, int, int> GetImageInfo(int imageIndex)

@@ -56,9 +56,9 @@ namespace ComicReader.Core.Data
             get
             {
                 var data = this[key.EpisodeKey];
-                // Null when the episode is unknown or has no pages; a page index out of range
-                // still throws.
-                if (data == null || data.Images.Count <= 0) return null;
+                // Null when the episode is unknown, not loaded yet or has no pages; a page index
+                // out of range still throws.
+                if (data == null || data.Images == null || data.Images.Count <= 0) return null;
                 return data.Images[key.ImageIndex];
             }
         }

@@ -72,7 +72,8 @@ namespace ComicReader.Core.Property
                                    comicIndex.ToString(CultureInfo.InvariantCulture) + ".crp");
                 if (filter(cp))
                 {
-                    modifier(cp);
+                    // Under the object's own lock, which a background save of it also takes.
+                    lock (cp) modifier(cp);
                     propertyCache = cp;
                     cacheComicIndex = comicIndex;
                     PropertyLoader.SaveComicProperty(cp);
