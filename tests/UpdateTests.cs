@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Threading;
 using IxbeVo.Api.Thrift.Updator;
 using Xunit;
 
@@ -104,17 +107,18 @@ namespace IxbeVo.Update.Tests
             Assert.True(client.QueryApplicationUpdator(_errors.Add));
             var downloaded = 0;
             client.ApplicationUpdateGroup.DownloadItems((item, index, count) => downloaded = index, e => _errors.Add(e.Message));
-            Assert.Equal(2, downloaded);
+            Assert.Equal(client.ApplicationUpdateGroup.Count, downloaded);
             return client.ApplicationUpdateGroup;
         }
 
         [Fact]
         public void ApplicationUpdate_DownloadsIntoTempAndReplacesTheFilesUnderRoot()
         {
+            UpdateFolders.Write(_folders.Release, "application/files/plugins/Reader.exe", "plugin reader 1.1"); // the same name in another folder
             var group = QueryAndDownload();
             Assert.Equal("1.1.0.0", group.NewVersion);
             Assert.Equal("新版本", group.Description);
-            Assert.Equal("plugin 1.1", File.ReadAllText(Path.Combine(_folders.Temp, "Plugin.dll")));
+            Assert.Equal("plugin 1.1", File.ReadAllText(Path.Combine(_folders.Temp, "plugins", "Plugin.dll")));
             Directory.Delete(Path.Combine(_folders.Root, "plugins"), true); // Install makes the missing folder
 
             group.InstallItems(null, e => _errors.Add(e.Message));
@@ -122,21 +126,23 @@ namespace IxbeVo.Update.Tests
             Assert.Empty(_errors);
             Assert.Equal("reader 1.1", _folders.Read("Reader.exe"));
             Assert.Equal("plugin 1.1", _folders.Read("plugins/Plugin.dll"));
+            Assert.Equal("plugin reader 1.1", _folders.Read("plugins/Reader.exe"));
             Assert.Empty(Directory.GetFiles(_folders.Root, "*.bak", SearchOption.AllDirectories));
             Assert.Empty(Directory.GetFiles(_folders.Temp));
         }
 
         [Fact]
-        public void ApplicationUpdate_FailingInstallRollsTheFileBackFromItsBak()
+        public void ApplicationUpdate_FailingInstallRollsTheFilesBackFromTheirBak()
         {
             var group = QueryAndDownload();
-            File.Delete(Path.Combine(_folders.Temp, "Plugin.dll"));
+            File.Delete(Path.Combine(_folders.Temp, "plugins", "Plugin.dll")); // Reader.exe is installed before it
 
             group.InstallItems(null, e => _errors.Add(e.GetType().Name));
 
             Assert.Equal(new[] { "FileNotFoundException" }, _errors);
+            Assert.Equal("reader 1.0", _folders.Read("Reader.exe"));
             Assert.Equal("plugin 1.0", _folders.Read("plugins/Plugin.dll"));
-            Assert.False(File.Exists(Path.Combine(_folders.Root, "plugins", "Plugin.dll.bak")));
+            Assert.Empty(Directory.GetFiles(_folders.Root, "*.bak", SearchOption.AllDirectories));
         }
 
         [Fact]
@@ -146,6 +152,7 @@ namespace IxbeVo.Update.Tests
             using (new FileStream(Path.Combine(_folders.Root, "Reader.exe"), FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 group.InstallItems(null, e => _errors.Add(e.Message));
+                group.InstallItems(null, null);
             }
 
             Assert.Equal(new[] { "文件被占用中" }, _errors);
@@ -228,6 +235,49 @@ namespace IxbeVo.Update.Tests
             group.Items.Single().Install(null);
             Assert.Equal("added", _folders.Read("data/site/added.pack"));
             Assert.Empty(_errors);
+
+            // A download that fails is reported, not counted as done.
+            File.Delete(Path.Combine(_folders.Release, "sitepacks", "added.pack"));
+            group.DownloadItems(null, (item, index, count) => done.Add(index), e => _errors.Add(e.GetType().Name));
+            Assert.Equal(new[] { "WebException" }, _errors);
+            Assert.Equal(new[] { 1 }, done);
+        }
+
+        [Fact]
+        public void CancelStopsTheRunningDownload()
+        {
+            _folders.Client("1.0.0.0");
+            var listener = new TcpListener(IPAddress.Loopback, 0); // answers no request
+            listener.Start();
+            try
+            {
+                var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/file";
+                var application = new ApplicationUpdateGroup(new FileUpdateResult
+                {
+                    Items = new List<FileUpdateResultItem> { new FileUpdateResultItem { FileName = "a.dll", SavePath = "", Url = url } }
+                }, 0, "");
+                AssertCancelStops(listener, error => application.DownloadItems(null, error), () => application.CancelDownloadItems(null, null));
+
+                var sitePacks = new SitePackUpdateGroup(new List<SitePackInfoResult> { new SitePackInfoResult { Name = "a", FileName = "a.pack", Url = url } });
+                AssertCancelStops(listener, error => sitePacks.DownloadItems(null, null, error), () => sitePacks.CancelDownloadItems(null, null));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        private static void AssertCancelStops(TcpListener listener, Action<Action<Exception>> download, Action cancel)
+        {
+            Exception failure = null;
+            var thread = new Thread(() => download(e => failure = e)) { IsBackground = true };
+            thread.Start();
+            using (listener.AcceptTcpClient())
+            {
+                cancel();
+                Assert.True(thread.Join(10000), "the download went on");
+            }
+            Assert.IsType<WebException>(failure);
         }
 
         [Fact]

@@ -9,6 +9,7 @@ namespace IxbeVo.Update
     {
 
         private readonly FileUpdateResult _result;
+        private List<IUpdateItem> _items;
 
         private Boolean _isCancel;
         private int _applicationProcessID;
@@ -49,16 +50,23 @@ namespace IxbeVo.Update
             get { return Items.Count; }
         }
 
+        /// <summary>
+        /// Built once, so a cancel reaches the items that are downloading.
+        /// </summary>
         public List<IUpdateItem> Items
         {
             get
             {
+                if (_items != null)
+                {
+                    return _items;
+                }
                 List<IUpdateItem> items = new List<IUpdateItem>();
                 foreach (FileUpdateResultItem item in _result.Items)
                 {
                     items.Add(new FileUpdateItem(item));
                 }
-                return items;
+                return _items = items;
             }
         }
 
@@ -123,7 +131,10 @@ namespace IxbeVo.Update
         {
             if (Items.Any(item => IxbeVo.IO.FileEx.IsFileInUse(item.UpdateItemInfo.InstallPath)))
             {
-                error(new Exception("文件被占用中"));
+                if (error != null)
+                {
+                    error(new Exception("文件被占用中"));
+                }
                 return;
             }
 
@@ -163,6 +174,13 @@ namespace IxbeVo.Update
                     {
 
                     }
+                }
+            }
+            else
+            {
+                foreach (FileUpdateItem item in Items)
+                {
+                    item.DeleteBackup();
                 }
             }
 

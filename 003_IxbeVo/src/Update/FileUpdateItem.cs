@@ -24,7 +24,8 @@ namespace IxbeVo.Update
         {
             _result = result;
             var fileName = Path.GetFileName(_result.FileName);
-            var savePath = Path.Combine(Config.TempDirectory, fileName);
+            // The save path is kept under temp, so files of the same name don't share a temp file.
+            var savePath = Path.Combine(Config.TempDirectory, _result.SavePath + _result.FileName);
             var installPath = Path.Combine(Config.RootDirectory, _result.SavePath + _result.FileName);
             EnsureUnderRoot(Config.RootDirectory, installPath);
             _backupFileName = installPath + ".bak";
@@ -43,6 +44,7 @@ namespace IxbeVo.Update
             if (webclient != null)
                 webclient.Dispose();
             webclient = DownloadExtension.GetWebClient();
+            Directory.CreateDirectory(Path.GetDirectoryName(_itemInfo.SavePath));
             webclient.DownloadFile(_result.Url, _itemInfo.SavePath);
             webclient.Dispose();
         }
@@ -54,12 +56,17 @@ namespace IxbeVo.Update
         public void Cancel()
         {
             if (webclient!= null)
+            {
+                // CancelAsync also aborts a DownloadFile that is running.
+                webclient.CancelAsync();
                 webclient.Dispose();
+            }
         }
 
         /// <summary>
         /// 安装
         /// </summary>
+        /// <remarks>The replaced file stays in its backup until DeleteBackup, so Rollback can restore it.</remarks>
         public void Install()
         {
             if (File.Exists(this._itemInfo.InstallPath))
@@ -72,10 +79,6 @@ namespace IxbeVo.Update
             }
             Directory.CreateDirectory(Path.GetDirectoryName(this._itemInfo.InstallPath));
             File.Move(this._itemInfo.SavePath, this._itemInfo.InstallPath);
-            if (File.Exists(this._backupFileName))
-            {
-                File.Delete(this._backupFileName);
-            }
         }
 
 
@@ -91,7 +94,19 @@ namespace IxbeVo.Update
         {
             if (File.Exists(this._backupFileName))
             {
+                File.Delete(this._itemInfo.InstallPath);
                 File.Move(this._backupFileName, this._itemInfo.InstallPath);
+            }
+        }
+
+        /// <summary>
+        /// Called once every item of the group is installed.
+        /// </summary>
+        public void DeleteBackup()
+        {
+            if (File.Exists(this._backupFileName))
+            {
+                File.Delete(this._backupFileName);
             }
         }
 

@@ -9,20 +9,24 @@ namespace IxbeVo.Update
     public class SitePackUpdateGroup
     {
         private readonly List<SitePackInfoResult> _resultList;
+        private List<SitePackUpdateItem> _items;
 
         public SitePackUpdateGroup(List<SitePackInfoResult> resultList)
         {
             this._resultList = resultList;
         }
 
+        /// <summary>
+        /// Built once, so a cancel reaches the items that are downloading.
+        /// </summary>
         public List<SitePackUpdateItem> Items
         {
             get 
             {
-                return _resultList.Select(item =>
+                return _items ?? (_items = _resultList.Select(item =>
                 {
                     return new SitePackUpdateItem(item);
-                }).ToList();
+                }).ToList());
             }
         }
 

@@ -63,29 +63,24 @@ namespace IxbeVo.Update
         /// <summary>
         /// 下载数据包
         /// </summary>
+        /// <remarks>A failure is thrown to the caller.</remarks>
         public void Download(Action done)
         {
-            try
+            Uri uri = new Uri(_result.Url);
+            if (!IsInsideFolder(Config.TempDirectory, _savePath))
             {
-                Uri uri = new Uri(_result.Url);
-                if (!IsInsideFolder(Config.TempDirectory, _savePath))
-                {
-                    throw new InvalidOperationException("文件路径无效");
-                }
-                if (_webClient != null)
-                {
-                    _webClient.Dispose();
-                }
-                _webClient = DownloadExtension.GetWebClient();
-                _webClient.DownloadFile(_result.Url, _savePath);
-                _webClient.Dispose();
-                if (done != null)
-                {
-                    done();
-                }
+                throw new InvalidOperationException("文件路径无效");
             }
-            catch
+            if (_webClient != null)
             {
+                _webClient.Dispose();
+            }
+            _webClient = DownloadExtension.GetWebClient();
+            _webClient.DownloadFile(_result.Url, _savePath);
+            _webClient.Dispose();
+            if (done != null)
+            {
+                done();
             }
         }
 
@@ -93,6 +88,8 @@ namespace IxbeVo.Update
         {
             if (_webClient != null)
             {
+                // CancelAsync also aborts a DownloadFile that is running.
+                _webClient.CancelAsync();
                 _webClient.Dispose();
             }
         }

@@ -9,6 +9,7 @@ namespace IxbeVo.Update
         private const String UPDATE_GASKET_NAME = "UpdatorGasket.exe";
 
         private readonly FileUpdateResult _result;
+        private List<IUpdateItem> _items;
         private readonly int _updatorProcessID;
 
         private Boolean _isCancel;
@@ -50,16 +51,23 @@ namespace IxbeVo.Update
             get { return Items.Count; }
         }
 
+        /// <summary>
+        /// Built once, so a cancel reaches the items that are downloading.
+        /// </summary>
         public List<IUpdateItem> Items
         {
             get
             {
+                if (_items != null)
+                {
+                    return _items;
+                }
                 List<IUpdateItem> items = new List<IUpdateItem>();
                 foreach (FileUpdateResultItem item in _result.Items)
                 {
                     items.Add(new FileUpdateItem(item));
                 }
-                return items;
+                return _items = items;
             }
         }
 
