@@ -37,7 +37,9 @@ namespace IxbeVo.Communication.Tests
 	public sealed class GreetService : WCFServiceBase<IGreetChannel, GreetChannel, Greeter>
 	{
 		private readonly Greeter _greeter = new Greeter();
-		protected override string Url { get { return "net.pipe://localhost/ixbevo.test.greet"; } }
+		private readonly string _url;
+		public GreetService(string url = "net.pipe://localhost/ixbevo.test.greet") { _url = url; }
+		protected override string Url { get { return _url; } }
 		protected override Greeter Dependency { get { return _greeter; } }
 	}
 
@@ -158,19 +160,23 @@ namespace IxbeVo.Communication.Tests
 		}
 
 		[Fact]
-		public void ExtensionAbortsAFailingProxyAndReturnsTheDefault()
+		public void ExtensionAbortsAFailingProxyAndThrows()
 		{
-			using (var service = new GreetService())
+			// A pipe of its own: another test's service may still be closing on the usual one.
+			const string url = "net.pipe://localhost/ixbevo.test.extension";
+			using (var service = new GreetService(url))
 			{
 				service.Open();
 				Assert.True(WaitUntil(() => service.IsOpen));
-				var factory = new ChannelFactory<IGreetChannel>(new NetNamedPipeBinding(), new EndpointAddress("net.pipe://localhost/ixbevo.test.greet"));
+				var factory = new ChannelFactory<IGreetChannel>(new NetNamedPipeBinding(), new EndpointAddress(url));
 				var proxy = factory.CreateChannel();
 				Assert.Equal("hello x", WCFExtension.Invoke(proxy, p => p.Greet("x")));
-				// The service's fault is a communication failure: the default comes back and the
-				// proxy is aborted.
-				Assert.Null(WCFExtension.Invoke(proxy, p => p.Greet(null)));
+				// The service's fault is a communication failure: the proxy is aborted and the
+				// caller gets the fault.
+				Assert.ThrowsAny<FaultException>(() => WCFExtension.Invoke(proxy, p => p.Greet(null)));
 				Assert.Equal(CommunicationState.Closed, ((ICommunicationObject)proxy).State);
+				var another = new ChannelFactory<IGreetChannel>(new NetNamedPipeBinding(), new EndpointAddress(url));
+				Assert.ThrowsAny<FaultException>(() => WCFExtension.Invoke(another.CreateChannel(), p => { p.Greet(null); }));
 			}
 		}
 
@@ -212,8 +218,14 @@ namespace IxbeVo.Communication.Tests
 		{
 			var process = new SleepProcess(false);
 			var exited = new ManualResetEvent(false);
-			process.Start("0.2", null, () => exited.Set());
+			process.Start("1", null, () => exited.Set());
 			Assert.True(process.IsStarted);
+			// Started once: a second Start only reports that it runs.
+			var first = process.Current;
+			var hasStarted = false;
+			process.Start("1", () => hasStarted = true);
+			Assert.True(hasStarted);
+			Assert.Same(first, process.Current);
 			Assert.True(exited.WaitOne(10000));
 			Assert.False(process.IsStarted);
 		}
@@ -232,6 +244,12 @@ namespace IxbeVo.Communication.Tests
 			Assert.True(second.WaitForExit(5000));
 			Thread.Sleep(300);
 			Assert.Null(process.Current);
+
+			// Started again after the kill, it revives itself again.
+			process.Start("0.3");
+			var third = process.Current;
+			Assert.True(WaitUntil(() => process.Current != null && process.Current != third));
+			process.Kill();
 		}
 	}
 }

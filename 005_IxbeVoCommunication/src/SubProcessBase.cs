@@ -88,49 +88,68 @@ namespace IxbeVo.Communication
 		/// <param name="onExited">On exited.</param>
 		public void Start(string arguments, Action onHasStarted = null, Action onExited = null)
 		{
-			// This synchronization object will let this process only startup once on the local system.
-			using (var singleLock = new Mutex(false, this.GUUID))
+			// This synchronization object will let this process only startup once on the local system:
+			// its name exists from here until the process has exited.
+			bool createdNew;
+			var singleLock = new Mutex(false, this.GUUID, out createdNew);
+			// If the mutex named GUUID already exists, the process is treated as already started
+			// and only onHasStarted is called.
+			if (!createdNew)
 			{
-				// A zero timeout makes this a non-blocking check. If the mutex named GUUID is held
-				// elsewhere, the process is treated as already started and only onHasStarted is
-				// called.
-				if (!singleLock.WaitOne(0, false))
-				{
-					if (onHasStarted != null) { onHasStarted.Invoke(); }
-					return;
-				}
+				singleLock.Close();
+				if (onHasStarted != null) { onHasStarted.Invoke(); }
+				return;
+			}
 
-				Process process = new Process
+			Process process = new Process
+			{
+				EnableRaisingEvents = true,
+				StartInfo =
 				{
-					EnableRaisingEvents = true,
-					StartInfo =
+					FileName = FileName,
+					Arguments = arguments,
+				},
+			};
+			// Exited fires because EnableRaisingEvents is true, and it runs on a different
+			// thread from Start.
+			process.Exited += (EventHandler)((s, e) =>
+			    {
+				// The name is freed once the process has exited, so Start can run it again.
+				singleLock.Close();
+				// A background service restarts itself with the same arguments and callbacks
+				// unless Kill set IsForceKill. In that case IsStarted stays set and onExited
+				// is not called, and the flag is cleared, so a service started again revives
+				// itself again.
+				if (IsBackgroundService)
+				{
+					// if not force kill the background service, reboot it by self.
+					if(!IsForceKill)
 					{
-						FileName = FileName,
-						Arguments = arguments,
-					},
-				};
-				// Exited fires because EnableRaisingEvents is true, and it runs on a different
-				// thread from Start.
-				process.Exited += (EventHandler)((s, e) =>
-				    {
-					// A background service restarts itself with the same arguments and callbacks
-					// unless Kill set IsForceKill. In that case IsStarted stays set and onExited
-					// is not called.
-					if (IsBackgroundService)
-					{
-						// if not force kill the background service, reboot it by self.
-						if(!IsForceKill)
-						{
-							this.Start(arguments, onHasStarted, onExited);
-						}
-						return ;
+						this.Start(arguments, onHasStarted, onExited);
 					}
-					IsStarted = false;
-					this._process = null;
-					if (onExited != null) { onExited.Invoke(); }
-				    });
-				process.Start();
-				singleLock.ReleaseMutex();
+					else
+					{
+						IsForceKill = false;
+					}
+					return ;
+				}
+				IsStarted = false;
+				this._process = null;
+				if (onExited != null) { onExited.Invoke(); }
+			    });
+			// Exited and Kill take the same lock, so an Exited that comes at once waits for these
+			// fields to be set instead of being overwritten by them.
+			lock (this._locker)
+			{
+				try
+				{
+					process.Start();
+				}
+				catch
+				{
+					singleLock.Close();
+					throw;
+				}
 				this._process = process;
 				IsStarted = true;
 			}

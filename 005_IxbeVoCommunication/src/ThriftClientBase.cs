@@ -182,13 +182,16 @@ namespace IxbeVo.Communication
 			}
 			finally
 			{
-				// Close runs even if Flush throws.
+				// Flush failures are swallowed, as in Close, so the transport is always closed and
+				// nothing escapes to the caller's thread.
 				if (transport != null && transport.IsOpen)
 				{
 					try
 					{
 						transport.Flush();
 					}
+					catch (Exception)
+					{ }
 					finally
 					{
 						transport.Close();
@@ -227,6 +230,8 @@ namespace IxbeVo.Communication
                     {
                         transport.Flush();
                     }
+                    catch (Exception)
+                    { }
                     finally
                     {
                         transport.Close();
@@ -258,6 +263,11 @@ namespace IxbeVo.Communication
         }
 		private void InitClient()
 		{
+			// A retry replaces the shared transport, so the one it had is closed first.
+			if (this._transport != null)
+			{
+				this._transport.Close();
+			}
 			TFramedTransport.Factory f = new TFramedTransport.Factory();
 			this._transport = f.GetTransport(new TSocket(this.Ip, this.Port));
 			TBinaryProtocol protocol = new TBinaryProtocol(this._transport);

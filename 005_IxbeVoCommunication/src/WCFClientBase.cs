@@ -44,7 +44,7 @@ using System.Threading;
 		{
 			if (query == null) { return; }
 			// Counts queued queries that have not finished yet.
-			this.ThreadCount++;
+			lock (this.locker) { this.threadCount++; }
 			ThreadPool.QueueUserWorkItem(o =>
 			    {
 				try
@@ -66,13 +66,13 @@ using System.Threading;
 						error(e);
 					}
 				}
-				this.ThreadCount--;
+				lock (this.locker) { this.threadCount--; }
 			});
 		}
 		public void QueryAsync(Action<IChannel> query, Action @finally, Action<Exception> error = null)
 		{
 			if (query == null) { return; }
-			this.ThreadCount++;
+			lock (this.locker) { this.threadCount++; }
 			ThreadPool.QueueUserWorkItem(o =>
 			    {
 				try
@@ -100,7 +100,7 @@ using System.Threading;
 					}
 				}
 				// Decremented after @finally has run.
-				this.ThreadCount--;
+				lock (this.locker) { this.threadCount--; }
 			});
 		}
 		/// <summary>

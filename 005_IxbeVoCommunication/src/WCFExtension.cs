@@ -25,7 +25,7 @@ namespace IxbeVo.Communication
 				{
 					communication.Abort();
 				}
-				
+				throw;
 			}
 			catch (TimeoutException)					// 时间超时异常
 			{
@@ -33,7 +33,7 @@ namespace IxbeVo.Communication
 				{
 					communication.Abort();
 				}
-
+				throw;
 			}
 			catch (Exception)
 			{
@@ -41,7 +41,7 @@ namespace IxbeVo.Communication
 				{
 					communication.Close();
 				}
-
+				throw;
 			}
 		}
 		/// <summary>
@@ -49,8 +49,7 @@ namespace IxbeVo.Communication
 		/// </summary>
 		public static TReturn Invoke<TContract, TReturn>(TContract proxy, Func<TContract, TReturn> func)
 		{
-			// Any failure returns default(TReturn), which callers cannot tell apart from a real
-			// default result.
+			// A failure is thrown on to the caller once the proxy is aborted or closed.
 			TReturn result = default(TReturn);
 			ICommunicationObject communication = proxy as ICommunicationObject;
 			try
@@ -63,6 +62,7 @@ namespace IxbeVo.Communication
 				{
 					communication.Abort();
 				}
+				throw;
 			}
 			catch (TimeoutException)					// 时间超时异常
 			{
@@ -70,6 +70,7 @@ namespace IxbeVo.Communication
 				{
 					communication.Abort();
 				}
+				throw;
 			}
 			catch (Exception)
 			{
@@ -78,6 +79,7 @@ namespace IxbeVo.Communication
 				{
 					communication.Close();
 				}				
+				throw;
 			}
 			return result;
 		}

@@ -51,22 +51,31 @@ namespace IxbeVo.Communication
 			// before the host is open, so use IsOpen or OnOpen to know when it is ready.
 			ThreadPool.QueueUserWorkItem(o =>
 			    {
-				Uri uri = new Uri(Url);
-				Type t = typeof(Channel);
-				using (_host = new WCFServiceHost<Channel, TDependency>(Dependency, t, uri))
+				try
 				{
-					Type type = typeof(IChannel);
-					NetNamedPipeBinding binding = new NetNamedPipeBinding();
+					Uri uri = new Uri(Url);
+					Type t = typeof(Channel);
+					using (_host = new WCFServiceHost<Channel, TDependency>(Dependency, t, uri))
+					{
+						Type type = typeof(IChannel);
+						NetNamedPipeBinding binding = new NetNamedPipeBinding();
 
-					// An empty relative address puts the endpoint at Url itself.
-					_host.AddServiceEndpoint(type, binding, "");
+						// An empty relative address puts the endpoint at Url itself.
+						_host.AddServiceEndpoint(type, binding, "");
 
-					_host.Open();
-					IsOpen = true;
-					// Runs on the pool thread, after the host is open.
-					OnOpen();
-					_waitor.WaitOne();
-					_host.Close();
+						_host.Open();
+						IsOpen = true;
+						// Runs on the pool thread, after the host is open.
+						OnOpen();
+						_waitor.WaitOne();
+						_host.Close();
+						IsOpen = false;
+					}
+				}
+				catch (Exception)
+				{
+					// The host failed to open or to close, for example on an address in use: IsOpen
+					// stays false and the process goes on.
 					IsOpen = false;
 				}
 			});
