@@ -281,8 +281,15 @@ namespace WelreZa.SSO.Tests
             var alice = SignIn("alice", "secret");
             var path = Answer<string>(alice.FetchHeaderImageAsync);
             Assert.Equal(Path.Combine(Config.AppDataFolder, @"data\act\1001", "1001.jpg"), path);
-            var data = File.ReadAllBytes(Path.Combine(Config.AppDataFolder, "data", "act", "1001", "1001.jpg"));
-            Assert.Equal(new byte[] { 0xFF, 0xD8 }, data.Take(2));
+            var file = Path.Combine(Config.AppDataFolder, "data", "act", "1001", "1001.jpg");
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(file).Take(2));
+
+            // A download that fails (a folder holds the image's path) hands on no path.
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            var called = new ManualResetEvent(false);
+            alice.FetchHeaderImageAsync(fetched => called.Set());
+            Assert.False(called.WaitOne(2000));
         }
     }
 }

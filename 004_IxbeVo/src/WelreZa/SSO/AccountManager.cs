@@ -187,10 +187,19 @@ namespace WelreZa.SSO
                     return;
                 }
 
+                // Answered: unless the timer has reported a timeout, it must not report one as
+                // well. Both are decided under the timer's lock.
+                lock (locker)
+                {
+                    if(timeout)
+                    {
+                        return;
+                    }
+                    success = true;
+                }
+
                 if (r == null)
                 {
-                    // Answered: the timer must not report a timeout as well.
-                    success = true;
                     callback.Call(false, account);
 
                     if (fireEvent)
@@ -201,17 +210,7 @@ namespace WelreZa.SSO
                     return;
                 }
 
-                lock (locker)
-                {
-                    if(timeout)
-                    {
-                        return;
-                    }
-                }
-
                 // Successful signin.
-                success = true;
-
                 // Update signin status.
                 account.IsLogin = true;
                 account.IsActivity = true;
@@ -228,7 +227,8 @@ namespace WelreZa.SSO
                 callback.Call(false, account);
             });
 
-            new Timer((o) =>
+            // Held in a field: an unreferenced timer can be collected before it fires.
+            _signinTimer = new Timer((o) =>
             {
                 lock (locker)
                 {
@@ -275,10 +275,19 @@ namespace WelreZa.SSO
                     return;
                 }
 
+                // Answered: unless the timer has reported a timeout, it must not report one as
+                // well. Both are decided under the timer's lock.
+                lock (locker)
+                {
+                    if (timeout)
+                    {
+                        return;
+                    }
+                    success = true;
+                }
+
                 if (r == null)
                 {
-                    // Answered: the timer must not report a timeout as well.
-                    success = true;
                     callback.Call(false, null);
 
                     if (fireEvent)
@@ -289,17 +298,7 @@ namespace WelreZa.SSO
                     return;
                 }
 
-                lock (locker)
-                {
-                    if (timeout)
-                    {
-                        return;
-                    }
-                }
-
                 // Successful signin.
-                success = true;
-
                 if (string.IsNullOrEmpty(r.AuthCode))
                 {
                     callback.Call(false, null);
@@ -329,7 +328,7 @@ namespace WelreZa.SSO
                 callback.Call(timeout, CurrentAccount);
             });
 
-            new Timer((o) =>
+            _signinTimer = new Timer((o) =>
             {
                 lock (locker)
                 {
@@ -479,5 +478,7 @@ namespace WelreZa.SSO
         #endregion
 
         private static bool _isCancelLogin = false;
+
+        private Timer _signinTimer;
     }
 }

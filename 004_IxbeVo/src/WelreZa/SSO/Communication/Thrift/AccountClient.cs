@@ -150,7 +150,13 @@ namespace WelreZa.SSO.Communication.Thrift
             {
                 WebClient webClient = GetWebClient(url, null);
                 webClient.DownloadProgressChanged += (o, e) => progress(e.ProgressPercentage);
-                webClient.DownloadFileCompleted += (o, e) => done();
+                webClient.DownloadFileCompleted += (o, e) =>
+                {
+                    webClient.Dispose();
+                    // Only a finished download leaves an image at the path.
+                    if (e.Error == null && !e.Cancelled)
+                        done();
+                };
 
                 webClient.DownloadFileAsync(url, savePath);
             }
