@@ -212,6 +212,22 @@ namespace LanlaVel.Tests
 		}
 
 		[Fact]
+		public void IsApplicationHasNewVersion_AnswersFalseWhenTheInstallFails()
+		{
+			using (var chain = new UpdaterChain())
+			{
+				Directory.CreateDirectory(chain.PathOf("app/temp"));
+				var applicationInfo = new ApplicationInfo(chain.PathOf("app/Reader.exe"), chain.PathOf("app/temp"), chain.PathOf("app"), Process.GetCurrentProcess().Id, "1.0.0.0", "4.0");
+				UpdatorConfig.LocalInfo = new LocalInfo(applicationInfo, new UpdatorInfo(1, "1.0.0.1"), new ServerInfo("api.updates.example", 9093));
+				using (new FileStream(chain.PathOf("app/Reader.exe"), FileMode.Open, FileAccess.Read, FileShare.Read)) // still in use
+				{
+					Assert.False(new UpdateClientWrapper().IsApplicationHasNewVersion().HasNewVersion);
+				}
+				Assert.Equal("reader 1.0", chain.Read("app/Reader.exe"));
+			}
+		}
+
+		[Fact]
 		public void PidWatch_ExitsWithZeroWithinCheckAppPeriodWhenTheApplicationIsGone()
 		{
 			using (var chain = new UpdaterChain())

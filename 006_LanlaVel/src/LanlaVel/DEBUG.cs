@@ -94,9 +94,9 @@ namespace LanlaVel
                 // At most 20 lines, so zhubns[i] stays in range.
                 if (i >= 20) { break; }//超過20行摺疊一下
 
-                int index = length - 1 - i;
-                // Index 0, the topmost frame, is never printed.
-                if (index > 0)
+                // The innermost frames up to the cap, the throw site (index 0) last.
+                int index = Math.Min(length, 20) - 1 - i;
+                if (index >= 0)
                 {
                     //找出这一句报错的完整解释
 

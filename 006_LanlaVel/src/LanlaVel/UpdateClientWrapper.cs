@@ -84,8 +84,8 @@ namespace LanlaVel
         }
 
         /// <summary>
-        /// Also called over the pipe through CheckAppUpdate. Returns true whenever the server query
-        /// succeeds, even if download or install failed.
+        /// Also called over the pipe through CheckAppUpdate. Returns true only when the server
+        /// offers a new version and its download and install succeeded.
         /// </summary>
         public ApplicationUpdateInfo IsApplicationHasNewVersion()
         {
@@ -119,7 +119,7 @@ namespace LanlaVel
                 var version = _updateClient.ApplicationUpdateGroup.NewVersion;
                 var description = _updateClient.ApplicationUpdateGroup.Description;
 
-                return new ApplicationUpdateInfo(true, version, description);
+                return new ApplicationUpdateInfo(success, version, description);
             }
             else
             {
