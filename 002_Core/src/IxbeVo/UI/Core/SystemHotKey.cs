@@ -143,6 +143,7 @@ namespace IxbeVo.UI.Core {
           return KeyFlags.Alt;
         case "Ctrl":
           return KeyFlags.Ctrl;
+        case "Shift":
         case "shift":
           return KeyFlags.Shift;
         case "Win":
