@@ -12,6 +12,12 @@ namespace ComicReader.Core.Property
 
         private static readonly Lazy<Serializer> serializer;
 
+        /// <summary>
+        /// Loads and background saves take turns on the files: under Mono a write that meets an
+        /// open read empties the file before it fails.
+        /// </summary>
+        private static readonly object FileLocker = new object();
+
         public static PropertiesManager Instance
         {
             get { return instance; }
@@ -40,6 +46,7 @@ namespace ComicReader.Core.Property
         {
             if (string.IsNullOrEmpty(fileName))
                 return null;
+            lock (FileLocker)
             try
             {
                 byte[] data = System.IO.File.ReadAllBytes(fileName);
@@ -68,6 +75,7 @@ namespace ComicReader.Core.Property
                 (o) =>
                     {
                         lock (prop)
+                        lock (FileLocker)
                         {
                             try
                             {
