@@ -95,9 +95,9 @@ namespace IxbeVo.Communication.Tests
 	public sealed class SleepProcess : SubProcessBase
 	{
 		private readonly bool _background;
-		private readonly string _guuid = Guid.NewGuid().ToString();
+		private readonly string _guid = Guid.NewGuid().ToString();
 		public SleepProcess(bool background) { _background = background; }
-		protected override string GUUID { get { return _guuid; } }
+		protected override string GUID { get { return _guid; } }
 		protected override string Name { get { return "sleep"; } }
 		protected override string FileName { get { return "sleep"; } }
 		protected override bool IsBackgroundService { get { return _background; } }

@@ -13,8 +13,8 @@ namespace IxbeVo.Communication
 		/// <summary>
 		/// Some unique string identification.
 		/// </summary>
-		/// <value>The GUUID.</value>
-		protected abstract string GUUID { get; }
+		/// <value>The GUID.</value>
+		protected abstract string GUID { get; }
 		/// <summary>
 		/// Gets the name.
 		/// </summary>
@@ -91,8 +91,8 @@ namespace IxbeVo.Communication
 			// This synchronization object will let this process only startup once on the local system:
 			// its name exists from here until the process has exited.
 			bool createdNew;
-			var singleLock = new Mutex(false, this.GUUID, out createdNew);
-			// If the mutex named GUUID already exists, the process is treated as already started
+			var singleLock = new Mutex(false, this.GUID, out createdNew);
+			// If the mutex named GUID already exists, the process is treated as already started
 			// and only onHasStarted is called.
 			if (!createdNew)
 			{
@@ -112,7 +112,7 @@ namespace IxbeVo.Communication
 			};
 			// Exited fires because EnableRaisingEvents is true, and it runs on a different
 			// thread from Start.
-			process.Exited += (EventHandler)((s, e) =>
+			process.Exited += (s, e) =>
 			    {
 				// The name is freed once the process has exited, so Start can run it again.
 				singleLock.Close();
@@ -136,7 +136,7 @@ namespace IxbeVo.Communication
 				IsStarted = false;
 				this._process = null;
 				if (onExited != null) { onExited.Invoke(); }
-			    });
+			    };
 			// Exited and Kill take the same lock, so an Exited that comes at once waits for these
 			// fields to be set instead of being overwritten by them.
 			lock (this._locker)

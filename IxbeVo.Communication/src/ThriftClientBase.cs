@@ -25,7 +25,7 @@ namespace IxbeVo.Communication
 		/// Counts callers between Open and Close. Close only shuts the shared transport when the
 		/// count is 1 or less, so the last caller closes it.
 		/// </summary>
-		private long _currentTransPackageCount;
+		private long _openCallerCount;
 		/// <summary>
 		/// 当前线程尝试获取线程锁的等待时间
 		/// </summary>
@@ -279,7 +279,7 @@ namespace IxbeVo.Communication
 			{
 				// The increment and Close's read-then-decrement both happen under the lock, so the
 				// open-count check and the close are atomic.
-				Interlocked.Increment(ref this._currentTransPackageCount);
+				Interlocked.Increment(ref this._openCallerCount);
 				if (!this._transport.IsOpen)
 				{
 					this._transport.Open();
@@ -290,11 +290,10 @@ namespace IxbeVo.Communication
 		{
 			lock (this._locker)
 			{
-				var res = Interlocked.Read(ref this._currentTransPackageCount);
 				// With one caller the count is 1, so the transport closes and the count drops to
 				// 0. With two overlapping callers the first Close sees 2 and leaves the transport
 				// open.
-				if (this._transport.IsOpen && res <= 1)
+				if (this._transport.IsOpen && Interlocked.Read(ref this._openCallerCount) <= 1)
 				{
 					try
 					{
@@ -311,7 +310,7 @@ namespace IxbeVo.Communication
 						this._transport.Close();
 					}
 				}
-				Interlocked.Decrement(ref this._currentTransPackageCount);
+				Interlocked.Decrement(ref this._openCallerCount);
 			}
 		}
 		private void RetryThreadSafeProcess(Action<T> action, Action<Exception> error, int retryTimes)

@@ -47,8 +47,7 @@ namespace IxbeVo.Communication
 		{
 			// The object initializer assigns Dependency after the parameterless constructor, so
 			// the constructor cannot see it.
-			var obj = new Service { Dependency = this._dependency };
-			return obj;
+			return new Service { Dependency = this._dependency };
 		}
 		/// <summary>
 		/// Releases the service object.

@@ -8,7 +8,7 @@ namespace IxbeVo.Communication
 	public abstract class WCFServiceBase<IChannel, Channel, TDependency> : IDisposable
 		where Channel : IWCFService<TDependency>, new()
 	{
-		private readonly AutoResetEvent _waitor = new AutoResetEvent(false);
+		private readonly AutoResetEvent _waiter = new AutoResetEvent(false);
 		private readonly object _locker = new object();
 
 		#region Abstract
@@ -67,7 +67,7 @@ namespace IxbeVo.Communication
 						IsOpen = true;
 						// Runs on the pool thread, after the host is open.
 						OnOpen();
-						_waitor.WaitOne();
+						_waiter.WaitOne();
 						_host.Close();
 						IsOpen = false;
 					}
@@ -114,7 +114,7 @@ namespace IxbeVo.Communication
 			if (disposed) { return; }
 			// Wakes the host thread so it closes the host. If this runs before Open, the
 			// AutoResetEvent stays signaled and a later Open closes at once.
-			this._waitor.Set();
+			this._waiter.Set();
 			disposed = true;
 		}
 		#endregion
