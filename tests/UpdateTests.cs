@@ -104,7 +104,7 @@ namespace IxbeVo.Update.Tests
         {
             _folders.StartServer();
             var client = _folders.Client("1.0.0.0");
-            Assert.True(client.QueryApplicationUpdator(_errors.Add));
+            Assert.True(client.QueryApplicationUpdate(_errors.Add));
             var downloaded = 0;
             client.ApplicationUpdateGroup.DownloadItems((item, index, count) => downloaded = index, e => _errors.Add(e.Message));
             Assert.Equal(client.ApplicationUpdateGroup.Count, downloaded);
@@ -177,7 +177,7 @@ namespace IxbeVo.Update.Tests
         {
             _folders.StartServer();
             var client = _folders.Client("1.1.0.0");
-            Assert.False(client.QueryApplicationUpdator(_errors.Add));
+            Assert.False(client.QueryApplicationUpdate(_errors.Add));
             Assert.Null(client.ApplicationUpdateGroup);
             Assert.Empty(_errors);
         }
@@ -190,7 +190,7 @@ namespace IxbeVo.Update.Tests
             _folders.StartServer();
             var client = _folders.Client("1.1.0.0", "1.0.0.0");
 
-            Assert.True(client.QueryUpdatorUpdator(_errors.Add));
+            Assert.True(client.QueryUpdatorUpdate(_errors.Add));
             client.UpdatorUpdateGroup.DownloadItems(null, e => _errors.Add(e.Message));
 
             Assert.Empty(_errors);
@@ -286,8 +286,8 @@ namespace IxbeVo.Update.Tests
             var client = _folders.Client("1.0.0.0");
             var hashes = new List<SiteHash> { new SiteHash { Name = "a", LocalHash = "b" } };
 
-            Assert.False(client.QueryApplicationUpdator(_errors.Add));
-            Assert.False(client.QueryUpdatorUpdator(_errors.Add));
+            Assert.False(client.QueryApplicationUpdate(_errors.Add));
+            Assert.False(client.QueryUpdatorUpdate(_errors.Add));
             Assert.False(client.QuerySitePackUpdate(hashes, _errors.Add));
             Assert.False(client.QueryNewSitePack(hashes, _errors.Add));
         }

@@ -56,7 +56,7 @@ namespace IxbeVo.Update
         /// 检查Updator更新
         /// </summary>
         /// <returns>Result.</returns>
-        public Boolean QueryUpdatorUpdator(Action<String> error)
+        public Boolean QueryUpdatorUpdate(Action<String> error)
         {
 
             try
@@ -90,7 +90,7 @@ namespace IxbeVo.Update
         /// </summary>
         /// <param name="error"></param>
         /// <returns>Result.</returns>
-        public Boolean QueryApplicationUpdator(Action<String> error)
+        public Boolean QueryApplicationUpdate(Action<String> error)
         {
             try
             {

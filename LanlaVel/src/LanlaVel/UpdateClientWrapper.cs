@@ -32,7 +32,7 @@ namespace LanlaVel
         public void UpdateUpdator()
         {
             // 1, 查询服务器
-            bool success = _updateClient.QueryUpdatorUpdator(error =>
+            bool success = _updateClient.QueryUpdatorUpdate(error =>
             {
             });
             if (success == false)
@@ -90,7 +90,7 @@ namespace LanlaVel
         public ApplicationUpdateInfo IsApplicationHasNewVersion()
         {
             // 1, 查询服务器
-            bool success = _updateClient.QueryApplicationUpdator(error =>
+            bool success = _updateClient.QueryApplicationUpdate(error =>
             {
             });
             if (success)
