@@ -31,8 +31,7 @@ namespace WelreZa.SSO
                 if (System.IO.File.Exists(file))
                 {
                     var data = System.IO.File.ReadAllBytes(file);
-                    var history = Decode(data);
-                    return history;
+                    return Decode(data);
                 }
             }
             catch (Exception)

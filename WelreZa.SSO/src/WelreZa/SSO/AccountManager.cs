@@ -156,7 +156,7 @@ namespace WelreZa.SSO
             account.EnableAutoLogin = enableAutoLogin;
             account.RememberPassword = rememberPassword;
 
-            var avatar   = account.Password;
+            var password = account.Password;
 
             if (!account.RememberPassword)
             {
@@ -164,7 +164,7 @@ namespace WelreZa.SSO
             }
 
             // No stored password.
-            if (avatar.IsNullOrEmpty())
+            if (password.IsNullOrEmpty())
             {
                 callback.Call(false, account);
 
@@ -180,7 +180,7 @@ namespace WelreZa.SSO
             bool success    = false;
             var locker      = new object();
 
-            AccountClient.Instance.SubmitSigninAsync(userName, avatar, (r) =>
+            AccountClient.Instance.SubmitSigninAsync(userName, password, (r) =>
             {
                 if (_isCancelLogin)
                 {
@@ -442,18 +442,18 @@ namespace WelreZa.SSO
                 return;
             }
 
-            AccountData author = AccountHistory.Accounts.FirstOrDefault(
+            AccountData account = AccountHistory.Accounts.FirstOrDefault(
                     a => a.UserID == uid.UserId
                 );
 
-            if (author == null)
+            if (account == null)
             {
                 return;
             }
-            author.IsActivity = activity;
-            if (CurrentAccount != null && author.UserID == CurrentAccount.UserID)
+            account.IsActivity = activity;
+            if (CurrentAccount != null && account.UserID == CurrentAccount.UserID)
             {
-                OnAccountActivityChange.Call(activity, author.UserName);
+                OnAccountActivityChange.Call(activity, account.UserName);
             }
         }
         #endregion

@@ -41,10 +41,10 @@ namespace WelreZa.SSO.Communication.Thrift
         {
             QueryImmediatelyAsync(client =>
                 {
-                    Dictionary<int, SigninResult> temp = client.SubmitSignin(ClientType.WinPc, userName, password);
-                    if (temp.ContainsKey(1))
+                    Dictionary<int, SigninResult> reply = client.SubmitSignin(ClientType.WinPc, userName, password);
+                    if (reply.ContainsKey(1))
                     {
-                        callback.Call(temp[1]);
+                        callback.Call(reply[1]);
                         return;
                     }
 
@@ -59,10 +59,10 @@ namespace WelreZa.SSO.Communication.Thrift
         {
             QueryAsync(client =>
                 {
-                    Dictionary<int, string> temp = client.GetUserHeadImageUrl(id);
-                    if (temp.ContainsKey(1))
+                    Dictionary<int, string> reply = client.GetUserHeadImageUrl(id);
+                    if (reply.ContainsKey(1))
                     {
-                        string url= temp[1];
+                        string url= reply[1];
                         callback.Call(url);
                         return;
                     }
@@ -78,10 +78,10 @@ namespace WelreZa.SSO.Communication.Thrift
         {
             QueryAsync(client =>
                 {
-                    Dictionary<int, string> temp = client.GetUserHeadImageUrl(id);
-                    if (temp.ContainsKey(1))
+                    Dictionary<int, string> reply = client.GetUserHeadImageUrl(id);
+                    if (reply.ContainsKey(1))
                     {
-                        string url = temp[1];
+                        string url = reply[1];
                         Uri uri = new Uri(url);
 
                         DownloadAsync(uri, localPath, p => { }, () => callback.Call(localPath));
@@ -117,10 +117,10 @@ namespace WelreZa.SSO.Communication.Thrift
 
             Query(client =>
             {
-                Dictionary<int, string> temp = client.GetUserCenterPageUrl(id);
-                if (temp.ContainsKey(1))
+                Dictionary<int, string> reply = client.GetUserCenterPageUrl(id);
+                if (reply.ContainsKey(1))
                 {
-                    string url = temp[1];
+                    string url = reply[1];
                     callback(url);
                     return;
                 }
