@@ -65,7 +65,7 @@ namespace ComicReader.Core.Data
                 r.ResetComicIndex = OnComicIndexReset;
                 r.RefreshImageData = OnImageDataRefresh;
                 r.RefreshEpisodeData = OnEpisodeDataRefresh;
-                r.GetCurretEpisodeIndex =OnHintComicCurrentEpisodeIndex;
+                r.GetCurrentEpisodeIndex = OnHintComicCurrentEpisodeIndex;
             }).Open();
             if (_index == -1)
             {
@@ -103,8 +103,8 @@ namespace ComicReader.Core.Data
             {
                 if (value != _currentEpisodeIndex)
                 {
-                    EpisodeData previousEpisod = Episodes[new EpisodeKey(_index, _currentEpisodeIndex)];
-                    previousEpisod.Clear();
+                    EpisodeData previousEpisode = Episodes[new EpisodeKey(_index, _currentEpisodeIndex)];
+                    previousEpisode.Clear();
 
                     _currentEpisodeIndex = value;
                     EpisodeData currentEpisode = Episodes[new EpisodeKey(_index, _currentEpisodeIndex)];
@@ -271,7 +271,7 @@ namespace ComicReader.Core.Data
                                           new EpisodeReadInfo(2, 100, @"C:\Comics\火影忍者[动漫屋]\006_第6卷",true){Index = 2},
                                       };
                 FillEpisodeData(episodeInfo);
-                FillReadInfo(1, 0); ;
+                FillReadInfo(1, 0);
                 // ready runs on the UI thread. On failure _error runs on the calling thread
                 // instead.
                 HostApplication.Invoke(() => ActionExtension.Call(ready));               
@@ -320,9 +320,9 @@ namespace ComicReader.Core.Data
         /// then raises Reset, and has no error handling. The index changes with the episodes, when
         /// the reply arrives, so refreshes before it are still matched against the old comic.
         /// </summary>
-        private void Fill(int comicIndex, int sectionId_)
+        private void Fill(int comicIndex, int sectionId)
         {
-            SectionID = sectionId_;
+            SectionID = sectionId;
             WcfCommunicationManager.DownloadClient.QueryComicReadInfoAsync(comicIndex, SectionID,
                (ComicReadInfo comicReadInfo) =>
                {
@@ -355,9 +355,9 @@ namespace ComicReader.Core.Data
         private void FillReadInfo(int currentEpisodeIndex, int currentImageIndex)
         {
             _currentEpisodeIndex = currentEpisodeIndex;
-            EpisodeData currenltEpisode = _episodes[new EpisodeKey(_index, _currentEpisodeIndex)];
-            currenltEpisode.Load();
-            currenltEpisode.CurrentImageIndex = currentImageIndex;
+            EpisodeData currentEpisode = _episodes[new EpisodeKey(_index, _currentEpisodeIndex)];
+            currentEpisode.Load();
+            currentEpisode.CurrentImageIndex = currentImageIndex;
         }
 
         /// <summary>
@@ -414,9 +414,9 @@ namespace ComicReader.Core.Data
             }
         }
 
-        public void OnLoadError(Action callbackW)
+        public void OnLoadError(Action callback)
         {
-            _error = callbackW;
+            _error = callback;
         }
 
         /// <summary>

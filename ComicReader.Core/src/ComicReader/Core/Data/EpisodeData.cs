@@ -51,10 +51,8 @@ namespace ComicReader.Core.Data
 		{
 			get 
 			{
-			    bool isLoaded;
 				lock(_locker)
-				    isLoaded = _isLoaded;
-			    return isLoaded;
+				    return _isLoaded;
 			}
             private set
             {
@@ -109,10 +107,8 @@ namespace ComicReader.Core.Data
                 var imageDict = new Dictionary<int, string>();
                 var imageFiles = DirectoryEx.EnumerateImageFiles(Path);
                 var imageDatalist = new List<ImageData>();
-                var index = 0;
                 foreach (var imageFile in imageFiles)
                 {
-                    index++;
                     // Files whose numbers fall outside 1..ImageCount are ignored, and a later file
                     // with the same number overwrites an earlier one.
                     var imageIndex = imageFile.Path.ExtractImageIndexFromPath() - 1;//文件名中的索引从1开始
@@ -123,7 +119,7 @@ namespace ComicReader.Core.Data
                 if (imageDict.Count > 0)
                 {
                     //获取最小图片宽度
-                    var mimDict =
+                    var dimensions =
                         imageDict.Select(pair =>
                                          new
                                              {
@@ -133,7 +129,7 @@ namespace ComicReader.Core.Data
                                              })
                                  .ToDictionary(item => item.ID, item => item.Info);
 
-                    foreach (var pair in mimDict)
+                    foreach (var pair in dimensions)
                     {
                         var width = pair.Value.Item2.Width;
                         // Widths of 250 or less are skipped, so narrow files can't shrink the
@@ -153,7 +149,7 @@ namespace ComicReader.Core.Data
                         if (imageDict.ContainsKey(i))
                         {
                             imagePath = imageDict[i];
-                            var tuple = mimDict[i];
+                            var tuple = dimensions[i];
                             imageType = tuple.Item1;
                             imageSize = tuple.Item2;
 
@@ -203,12 +199,12 @@ namespace ComicReader.Core.Data
         public Tuple<string, int, int, int> GetImageInfo(int imageIndex)
         {
             var imageFiles = DirectoryEx.EnumerateImageFiles(Path);
-            var info = imageFiles.Select(imageFile => new {index = imageFile.Path.ExtractImageIndexFromPath() - 1, imageFile})
-                            .Where(e => e.index == imageIndex)
-                            .Select(e => new { e, info = e.imageFile.Path.GetDimensionsEx() })
-                            .Select(e => new { e, imageTypeID = e.info.Item1.GetImageTypeIndex() })
-                            .Select(e => Tuple.Create(e.e.e.imageFile.Path, e.e.info.Item2.Width, e.e.info.Item2.Height, e.imageTypeID)).FirstOrDefault();
-            return info;
+            return (from imageFile in imageFiles
+                    let index = imageFile.Path.ExtractImageIndexFromPath() - 1
+                    where index == imageIndex
+                    let info = imageFile.Path.GetDimensionsEx()
+                    let imageTypeID = info.Item1.GetImageTypeIndex()
+                    select Tuple.Create(imageFile.Path, info.Item2.Width, info.Item2.Height, imageTypeID)).FirstOrDefault();
         }
 	}
 }

@@ -9,21 +9,21 @@ namespace ComicReader.Core.Data
     /// </summary>
     public sealed class ImageDataCollection : IEnumerable<ImageData>
     {
-        private readonly List<ImageData> _imageImageDatalist;
+        private readonly List<ImageData> _imageDataList;
 
         public ImageDataCollection(IEnumerable<ImageData> imageDatalist)
         {
-            _imageImageDatalist = imageDatalist.ToList();
+            _imageDataList = imageDatalist.ToList();
         }
 
         public ImageData this[int index]
         {
-            get { return _imageImageDatalist[index]; }
+            get { return _imageDataList[index]; }
         }
 
         public int Count
         {
-            get { return _imageImageDatalist.Count; }
+            get { return _imageDataList.Count; }
         }
 
         /// <summary>
@@ -34,18 +34,18 @@ namespace ComicReader.Core.Data
         {
             get
             {
-                return _imageImageDatalist.Sum(imageData => imageData.Height);
+                return _imageDataList.Sum(imageData => imageData.Height);
             }
         }
 
         public IEnumerator<ImageData> GetEnumerator()
         {
-            return _imageImageDatalist.GetEnumerator();
+            return _imageDataList.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return _imageImageDatalist.GetEnumerator();
+            return _imageDataList.GetEnumerator();
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace ComicReader.Core.Data
         public void Clear()
         {
             // Only the list is emptied; the ImageData items themselves are left untouched.
-            _imageImageDatalist.Clear();
+            _imageDataList.Clear();
         }
     }
 }

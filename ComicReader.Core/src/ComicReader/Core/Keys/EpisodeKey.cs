@@ -10,9 +10,9 @@ namespace ComicReader.Core.Keys
         private readonly int _comicIndex;
         private readonly int _episodeIndex;
 
-        public EpisodeKey(int comciIndex, int episodeIndex)
+        public EpisodeKey(int comicIndex, int episodeIndex)
         {
-            _comicIndex = comciIndex;
+            _comicIndex = comicIndex;
             _episodeIndex = episodeIndex;
         }
 

@@ -10,7 +10,7 @@ namespace ComicReader.Core.Property
     /// file and is set after loading.
     /// </summary>
     [JsonObjectAttribute(MemberSerialization.OptIn)]
-    [ClassVersion("2.0.1.0", typeof(ComicPropetyVersionConvertor))]
+    [ClassVersion("2.0.1.0", typeof(ComicPropertyVersionConvertor))]
     public sealed class ComicProperty
     {
         [JsonPropertyAttribute]
@@ -54,7 +54,7 @@ namespace ComicReader.Core.Property
     /// <summary>
     /// An empty function list means no field migrations are registered for this version.
     /// </summary>
-    public sealed class ComicPropetyVersionConvertor : SerializeVersionConvertorBase
+    public sealed class ComicPropertyVersionConvertor : SerializeVersionConvertorBase
     {
         protected override void BuildFunctionList(SerializeFunctionList funcList)
         {

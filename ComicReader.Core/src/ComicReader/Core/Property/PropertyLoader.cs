@@ -26,8 +26,7 @@ namespace ComicReader.Core.Property
                 string fileFullName = Path.Combine(ComicReaderPropertyPath, comicPropertyName);
                 if (File.Exists(fileFullName))
                 {
-                    ComicProperty p= PropertiesManager.LoadProperty<ComicProperty>(fileFullName, COMICREADERPROPERTYSIGN);
-                    return p;
+                    return PropertiesManager.LoadProperty<ComicProperty>(fileFullName, COMICREADERPROPERTYSIGN);
                 }
                 return null;
             }

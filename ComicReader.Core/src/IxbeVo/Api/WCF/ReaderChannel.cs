@@ -34,7 +34,7 @@ namespace IxbeVo.Api.WCF
         public int GetCurrentEpisodeIndex(int comicIndex)
         {
             // The returned episode index is whatever the host's callback gives back.
-            return Dependency.GetCurretEpisodeIndex(comicIndex);
+            return Dependency.GetCurrentEpisodeIndex(comicIndex);
         }
     }
 }

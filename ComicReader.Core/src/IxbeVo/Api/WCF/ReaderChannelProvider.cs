@@ -11,6 +11,6 @@ namespace IxbeVo.Api.WCF
         public Action<int,int,int> RefreshImageData = null;
         public Action<EpisodeDownloadInfo> RefreshEpisodeData = null;
         public Action<int,int> ResetComicStarCount = null;
-        public Func<int,int> GetCurretEpisodeIndex = null;
+        public Func<int,int> GetCurrentEpisodeIndex = null;
     }
 }
