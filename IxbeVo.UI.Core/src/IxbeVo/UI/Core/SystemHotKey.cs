@@ -69,21 +69,21 @@ namespace IxbeVo.UI.Core {
 
       // A fresh GUID names a new global atom, giving each registration its own id;
       // UnregisterHotkeys deletes the same atom.
-      var key_id = GlobalAddAtom(Guid.NewGuid().ToString());
-      RegisterHotKey(_hWnd, key_id, (uint)keyflags, (uint)Key);
-      _keyIDs.Add(key_id);
+      var keyID = GlobalAddAtom(Guid.NewGuid().ToString());
+      RegisterHotKey(_hWnd, keyID, (uint)keyflags, (uint)Key);
+      _keyIDs.Add(keyID);
 
-      return (int) key_id;
+      return (int) keyID;
     }
 
     public int RegisterHotkey(KeyFlags keyflags, Keys Key) {
       XLBolt.Instance().AddMessageFilter(this);
 
-      var key_id = GlobalAddAtom(Guid.NewGuid().ToString());
-      RegisterHotKey(_hWnd, key_id, (uint) keyflags, (uint) Key);
-      _keyIDs.Add(key_id);
+      var keyID = GlobalAddAtom(Guid.NewGuid().ToString());
+      RegisterHotKey(_hWnd, keyID, (uint) keyflags, (uint) Key);
+      _keyIDs.Add(keyID);
 
-      return (int) key_id;
+      return (int) keyID;
     }
 
     /// <summary>

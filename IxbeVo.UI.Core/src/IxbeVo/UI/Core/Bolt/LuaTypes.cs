@@ -69,7 +69,7 @@ namespace IxbeVo.UI.Core.Bolt
 		[MarshalAs(UnmanagedType.LPStr)]
 		public string className;
 		[MarshalAs(UnmanagedType.LPStr)]
-		public string fahterClassName;
+		public string fatherClassName;
 		public IntPtr MemberFunctions;
 		public uint permission;
 

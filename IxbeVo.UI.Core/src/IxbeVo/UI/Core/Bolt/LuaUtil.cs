@@ -13,7 +13,7 @@ namespace IxbeVo.UI.Core.Bolt
 	[LuaClass(CreatePolicy.Singleton)]
 	public sealed class LuaUtil : LuaBaseClass<Util, LuaUtil>
 	{
-		static int _c = 0;
+		static int _dumpCount = 0;
 
 		[LuaClassMethod]
 		static  private int DBG(IntPtr L)
@@ -28,8 +28,8 @@ namespace IxbeVo.UI.Core.Bolt
 			var msg = L.GetString(2);
 			// Each call takes the next counter value, so every dump goes to a new file name; an
 			// existing file is left untouched and the text is dropped.
-			var file = @"c:\mtable" + _c + ".txt";
-			++_c;
+			var file = @"c:\mtable" + _dumpCount + ".txt";
+			++_dumpCount;
 			if (!File.Exists(file))
 			{
 				File.WriteAllText(file, msg);
