@@ -75,7 +75,7 @@ namespace LanlaVel
                      .Append(e.Message);
 
             // Message-only text, used when no stack line can be parsed.
-            string ss = sbuild.ToString();
+            string messageOnly = sbuild.ToString();
             if (length == 0)
             {
                 sbuild.Append(enter);
@@ -83,7 +83,7 @@ namespace LanlaVel
             }
 
             // Twenty markers, one for each loop index below the 20-line cap.
-            string[] zhubns = new[] {
+            string[] markers = new[] {
                                 "①" ,  "②" , "③" , "④" ,"⑤"  , "⑥" , "⑦" , "⑧" , "⑨" , "⑩" ,
 								"⑾" , "⑿" , "⒀" , "⒁" , "⒂" ,  "⒃" , "⒄" ,"⒅" , "⒆" , "⒇" };
 
@@ -91,7 +91,7 @@ namespace LanlaVel
             int count = 0;
             for (int i = 0; i < length; i++)
             {
-                // At most 20 lines, so zhubns[i] stays in range.
+                // At most 20 lines, so markers[i] stays in range.
                 if (i >= 20) { break; }//超過20行摺疊一下
 
                 // The innermost frames up to the cap, the throw site (index 0) last.
@@ -103,13 +103,13 @@ namespace LanlaVel
                     if (split != null)
                     {
                         string splitItem = split[index].Trim();
-                        int weizhiPos = splitItem.IndexOf("位置", System.StringComparison.Ordinal);
-                        int lineCount = splitItem.IndexOf("行号", System.StringComparison.Ordinal);
+                        int locationPos = splitItem.IndexOf("位置", System.StringComparison.Ordinal);
+                        int lineNumberPos = splitItem.IndexOf("行号", System.StringComparison.Ordinal);
                         // Skipped lines do not increase count; if all are skipped, only the
                         // message is returned.
-                        if (weizhiPos == -1 || lineCount == -1) { continue; }//这里有一种，本段字符串完全无法解释的情况
-                        sbuild.Append(zhubns[i] + ":")
-                              .Append(ReadableLineInfo(splitItem, weizhiPos, lineCount))
+                        if (locationPos == -1 || lineNumberPos == -1) { continue; }//这里有一种，本段字符串完全无法解释的情况
+                        sbuild.Append(markers[i] + ":")
+                              .Append(ReadableLineInfo(splitItem, locationPos, lineNumberPos))
                               .Append(enter);
 
                     }
@@ -128,7 +128,7 @@ namespace LanlaVel
             {
                 return sbuild.ToString();
             }
-            return ss + enter;
+            return messageOnly + enter;
 
         }
 
@@ -138,15 +138,13 @@ namespace LanlaVel
         /// </summary>
         private static string ReadableLineInfo(string exceptionLine, int pos, int numpos)
         {
-            int number = pos;
-            int cNumber = numpos;
-            Debug.Assert(number >= 0);
-            Debug.Assert(cNumber >= 0);
-            var strArr = exceptionLine.Substring(number + 2, cNumber - number - 2)
+            Debug.Assert(pos >= 0);
+            Debug.Assert(numpos >= 0);
+            var strArr = exceptionLine.Substring(pos + 2, numpos - pos - 2)
                                       .Split('\\');
             string filename = strArr[strArr.Length - 1];
-            String linecount = exceptionLine.Substring(cNumber + 2);
-            return "文件：" + filename + ",行号:" + linecount;
+            String lineNumber = exceptionLine.Substring(numpos + 2);
+            return "文件：" + filename + ",行号:" + lineNumber;
         }
     }
 }

@@ -27,8 +27,7 @@ namespace LanlaVel
 			{
 				return 0;
 			}
-			var firstArg = args[0];
-			if (firstArg != "privatia.welreza")
+			if (args[0] != "privatia.welreza")
 			{
 				return 0;
 			}

@@ -26,10 +26,10 @@ namespace LanlaVel
         // Updator更新模块
         private UpdateClientWrapper _updateClientWrapper;
         // 如果APP端退出，那么Updator也应该退出
-        private AutoResetEvent _waitor;
+        private AutoResetEvent _waiter;
 
 		// 程序更新检查，是否已经CheckUpdate
-		private BOOL _isApplicaitonCheckStopped;
+		private BOOL _isApplicationCheckStopped;
 		public static Updator Instance;
 		/// <summary>
 		/// Reads and writes go through the lock because the check loop polls this flag from a pool
@@ -39,19 +39,16 @@ namespace LanlaVel
 		{
 			get
 			{
-				bool value;
 				lock (_locker)
 				{
-					value = _isApplicaitonCheckStopped;
+					return _isApplicationCheckStopped;
 				}
-				return value;
-
 			}
 			set
 			{
 				lock (_locker)
 				{
-					_isApplicaitonCheckStopped = value;
+					_isApplicationCheckStopped = value;
 
 				}
 			}
@@ -86,10 +83,10 @@ namespace LanlaVel
 			// 启动Updator模块
 			_updateClientWrapper = new UpdateClientWrapper();
 
-			_waitor = new AutoResetEvent(false);
+			_waiter = new AutoResetEvent(false);
 		}
 		#endregion
-		#region Opreations
+		#region Operations
 
 		/// <summary>
 		/// 启动Updator
@@ -102,7 +99,7 @@ namespace LanlaVel
 
 			Init();
 			// 启动更新管道
-			RunUpdatorChannerServer();
+			RunUpdatorChannelServer();
 
 			// 监视应用程序，如果应用程序退出了，那么Updator也退出
 			RunAppCheckLoop();
@@ -111,7 +108,7 @@ namespace LanlaVel
 			RunCheckLoop();
 
 			// 阻塞当前线程
-			_waitor.WaitOne();
+			_waiter.WaitOne();
 		}
 
 		public void Stop(Action done)
@@ -123,12 +120,12 @@ namespace LanlaVel
 		{
 			var appInfo = WCFCommunicationManager.ApplicationChannelClient.GetApplicationInfo();
 			var serverInfo = new ServerInfo("api.updates.example", 9093);
-			var PID = Process.GetCurrentProcess().Id;
-			UpdatorInfo updatorInfo = new UpdatorInfo(PID, typeof(Program).Assembly.GetName().Version.ToString());
+			var pid = Process.GetCurrentProcess().Id;
+			UpdatorInfo updatorInfo = new UpdatorInfo(pid, typeof(Program).Assembly.GetName().Version.ToString());
 			UpdatorConfig.LocalInfo = new LocalInfo(appInfo, updatorInfo, serverInfo);
 		}
 
-		private void RunUpdatorChannerServer()
+		private void RunUpdatorChannelServer()
 		{
 			// 启动通道，IPC通道
 			WCFCommunicationManager.Instance.Open();
