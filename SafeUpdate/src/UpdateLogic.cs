@@ -113,7 +113,7 @@ namespace SafeUpdate
             _service.QueryUpdateFilesAsync(version, dotNetVersion,
                 updatePack =>
                 {
-                    Action faielAction = () =>
+                    Action failAction = () =>
                     {
                         try
                         {
@@ -175,7 +175,7 @@ namespace SafeUpdate
                                                       {
                                                           updatePackConfig.UpdateFiles.Add(tempFileName, nextVersionFileName);
                                                       }
-                                                  };
+                                                  }
                                               }
                                               else
                                               {
@@ -193,7 +193,7 @@ namespace SafeUpdate
 
                         if (isDownloadFailed)
                         {
-                            faielAction();
+                            failAction();
                         }
                         else
                         {
@@ -214,10 +214,10 @@ namespace SafeUpdate
                     }
                     catch
                     {
-                        faielAction();
+                        failAction();
                     }
                 },
-                info =>
+                error =>
                 {
                     lock (_locker)
                     {
