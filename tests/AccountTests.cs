@@ -233,7 +233,7 @@ namespace WelreZa.SSO.Tests
             // Cancel while the service holds the request: answered only after SubmitCancelSignin.
             var called = false;
             _fixture.Server.Stop();
-            var listener = new TServerSocket(9544);
+            var listener = new TServerSocket(AccountServerStandIn.AccountServer.ThriftPort);
             listener.Listen();
             try
             {

@@ -218,7 +218,7 @@ namespace LanlaVel.Tests
 			{
 				Directory.CreateDirectory(chain.PathOf("app/temp"));
 				var applicationInfo = new ApplicationInfo(chain.PathOf("app/Reader.exe"), chain.PathOf("app/temp"), chain.PathOf("app"), Process.GetCurrentProcess().Id, "1.0.0.0", "4.0");
-				UpdatorConfig.LocalInfo = new LocalInfo(applicationInfo, new UpdatorInfo(1, "1.0.0.1"), new ServerInfo("api.updates.example", 9093));
+				UpdatorConfig.LocalInfo = new LocalInfo(applicationInfo, new UpdatorInfo(1, "1.0.0.1"), new ServerInfo("api.updates.example", UpdateServer.ThriftPort));
 				using (new FileStream(chain.PathOf("app/Reader.exe"), FileMode.Open, FileAccess.Read, FileShare.Read)) // still in use
 				{
 					Assert.False(new UpdateClientWrapper().IsApplicationHasNewVersion().HasNewVersion);
@@ -257,7 +257,7 @@ namespace LanlaVel.Tests
 			{
 				Directory.CreateDirectory(chain.PathOf("app/temp"));
 				var applicationInfo = new ApplicationInfo(chain.PathOf("app/Reader.exe"), chain.PathOf("app/temp"), chain.PathOf("app"), Process.GetCurrentProcess().Id, "1.0.0.0", "4.0");
-				var server = new ServerInfo("api.updates.example", 9093);
+				var server = new ServerInfo("api.updates.example", UpdateServer.ThriftPort);
 
 				UpdatorConfig.LocalInfo = new LocalInfo(applicationInfo, new UpdatorInfo(1, "1.0.0.1"), server);
 				new UpdateClientWrapper().UpdateUpdator();

@@ -57,7 +57,7 @@ namespace IxbeVo.Update.Tests
         {
             var pid = Process.GetCurrentProcess().Id;
             var appInfo = new ApplicationInfo(Path.Combine(Root, "Reader.exe"), Temp, Root, pid, applicationVersion, "4.0");
-            var serverInfo = new ServerInfo("api.updates.example", 9093);
+            var serverInfo = new ServerInfo("api.updates.example", UpdateServerStandIn.UpdateServer.ThriftPort);
             return new UpdateClient(new LocalInfo(appInfo, new UpdatorInfo(pid, updatorVersion), serverInfo));
         }
 
