@@ -64,8 +64,7 @@ namespace IxbeVo.Communication
 
 			// The file name is padded to 26 characters and the line number to 4. For example,
 			// Foo.cs line 42 becomes "Foo.cs" plus 20 spaces, then " 42  ".
-			string res = String.Format("{0} {1}", fileName.PadRight(26), lineIndex == -1 ? "    " : lineIndex.ToString().PadRight(4));
-			return res;
+			return String.Format("{0} {1}", fileName.PadRight(26), lineIndex == -1 ? "    " : lineIndex.ToString().PadRight(4));
 		}
 		private static string Head(int addLevel = 0)
 		{
