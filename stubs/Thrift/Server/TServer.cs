@@ -70,7 +70,8 @@ namespace Thrift.Server
         {
             stop = false;
             serverTransport.Listen();
-            serveThread = new Thread(Serve) { IsBackground = true, Name = "TThreadedServer" };
+            // The thread only accepts: a Stop that comes before it runs is not undone by a second Listen.
+            serveThread = new Thread(AcceptClients) { IsBackground = true, Name = "TThreadedServer" };
             serveThread.Start();
         }
 
@@ -78,6 +79,11 @@ namespace Thrift.Server
         {
             stop = false;
             serverTransport.Listen();
+            AcceptClients();
+        }
+
+        private void AcceptClients()
+        {
             while (!stop)
             {
                 TTransport client;
